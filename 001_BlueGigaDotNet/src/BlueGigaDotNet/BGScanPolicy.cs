@@ -1,0 +1,11 @@
+namespace BlueGigaDotNet
+{
+
+    public enum BGScanPolicy
+    {
+        All,
+        Whitelist,
+        Max
+    }
+
+}

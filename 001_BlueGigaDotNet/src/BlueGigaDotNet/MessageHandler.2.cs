@@ -1,0 +1,6 @@
+namespace BlueGigaDotNet
+{
+
+    public delegate void MessageHandler(BGMessageIndex message, byte[] data);
+
+}

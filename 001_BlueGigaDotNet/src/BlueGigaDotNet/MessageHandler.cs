@@ -1,0 +1,13 @@
+namespace BlueGigaDotNet;
+
+public class Message {
+    public MessageHeader Header;
+    public uint Parameters;
+    public MessageHandler Handler;
+
+    public Message(MessageHeader header, uint parameters, MessageHandler handler) {
+        Header = header;
+        Parameters = parameters;
+        Handler = handler;
+    }
+}
