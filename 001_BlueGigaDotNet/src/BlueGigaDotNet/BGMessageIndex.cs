@@ -214,7 +214,7 @@ namespace BlueGigaDotNet
         ResponseGAPSetAdvData,
         ResponseGAPSetDirectedConnectableMode,
         ResponseGAPSetInitiatingConParameters,
-        ResponseGAPSetNonresolvaaddress,
+        ResponseGAPSetNonresolvableAddress,
 
         ResponseHardwareIOPortConfigIRQ,
         ResponseHardwareSetSoftTimer,

@@ -107,7 +107,7 @@ public class BlueGigaModule : IDisposable {
     }
 
     public void Reset() {
-
+        API.SendMessage(BGMessageIndex.CommandSystemReset, 0);
     }
 
     public void Connect() {

@@ -28,6 +28,7 @@ namespace BlueGigaDotNet
                     {
                         startTime = Logs.First(x => x.TimeStamp >= value).TimeStamp;
                     }
+                    NextLogIndex = FindTimeIndex(startTime);
                 }
                 else
                 {

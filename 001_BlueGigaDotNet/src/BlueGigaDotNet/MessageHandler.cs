@@ -11,3 +11,5 @@ public class Message {
         Handler = handler;
     }
 }
+
+public delegate void MessageHandler(BGMessageIndex message, byte[] data);

@@ -1,6 +1,0 @@
-namespace BlueGigaDotNet
-{
-
-    public delegate void MessageHandler(BGMessageIndex message, byte[] data);
-
-}
