@@ -1,7 +1,6 @@
 using BlueGigaDotNet;
 using HighPrecisionTimer;
 using OfficeOpenXml;
-using SharedUsbProtocol;
 using System;
 using System.Data;
 using System.IO;

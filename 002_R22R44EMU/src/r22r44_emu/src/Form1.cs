@@ -28,7 +28,7 @@ namespace R22R44_EMU
 
         private Crc8 crc8 = new Crc8();
 
-        private string _launch_filename = "";
+        internal static string _launch_filename = "";
         #endregion
 
         #region Constructor, flight history, and ui functions

@@ -626,7 +626,7 @@ namespace R22R44_EMU
         {
             string rtfString;
 
-            rtfString = "{\\rtf1\\ansi\\deff0{\\colortbl;\\red0\\green0\\blue0;\\red255\\green0\\blue0; }";
+            rtfString = "{\\rtf1\\ansi\\deff0{\\colortbl;\\red0\\green0\\blue0;\\red255\\green0\\blue0;}";
             if (!bDataFromFile)
             {
                 if (usbdevice == null)

@@ -1,0 +1,115 @@
+// Stand-in for the chart elements of System.Windows.Forms.DataVisualization.Charting (MS Chart):
+// ChartArea, Axis, Series and their collections, with only the members the EMU application sets.
+using System.Collections.ObjectModel;
+using System.Drawing;
+using System.Linq;
+
+namespace System.Windows.Forms.DataVisualization.Charting
+{
+    public enum ChartValueType { Auto, Double, DateTime }
+
+    public enum SeriesChartType { Line }
+
+    public enum AxisType { Primary, Secondary }
+
+    public abstract class ChartNamedElement
+    {
+        public string Name { get; set; }
+    }
+
+    public class ChartNamedElementCollection<T> : Collection<T> where T : ChartNamedElement
+    {
+        public T this[string name]
+        {
+            get
+            {
+                T item = this.FirstOrDefault(x => x.Name == name);
+                if (item == null)
+                    throw new ArgumentException("No chart element named '" + name + "'");
+                return item;
+            }
+        }
+    }
+
+    public class ChartAreaCollection : ChartNamedElementCollection<ChartArea>
+    {
+    }
+
+    public class SeriesCollection : ChartNamedElementCollection<Series>
+    {
+    }
+
+    public class LabelStyle
+    {
+        public string Format { get; set; } = "";
+    }
+
+    public class Axis
+    {
+        // NaN means automatic (the data's range), as in MS Chart.
+        public double Minimum { get; set; } = double.NaN;
+        public double Maximum { get; set; } = double.NaN;
+        // 0 means automatic.
+        public double Interval { get; set; }
+        public string Title { get; set; } = "";
+        public LabelStyle LabelStyle { get; set; } = new LabelStyle();
+
+        // The zoomed view (MSChartExtension); NaN when not zoomed.
+        internal double ViewMinimum = double.NaN;
+        internal double ViewMaximum = double.NaN;
+    }
+
+    public class ChartArea : ChartNamedElement
+    {
+        public ChartArea() : this("ChartArea1")
+        {
+        }
+
+        public ChartArea(string name)
+        {
+            Name = name;
+        }
+
+        public Axis AxisX { get; } = new Axis();
+        public Axis AxisY { get; } = new Axis();
+        public Axis AxisY2 { get; } = new Axis();
+    }
+
+    public class DataPoint
+    {
+        public DataPoint(double x, double y)
+        {
+            XValue = x;
+            YValue = y;
+        }
+
+        public double XValue { get; set; }
+        public double YValue { get; set; }
+    }
+
+    public class DataPointCollection : Collection<DataPoint>
+    {
+    }
+
+    public class Series : ChartNamedElement
+    {
+        public Series() : this("Series1")
+        {
+        }
+
+        public Series(string name)
+        {
+            Name = name;
+        }
+
+        public SeriesChartType ChartType { get; set; } = SeriesChartType.Line;
+        public AxisType YAxisType { get; set; } = AxisType.Primary;
+        public string XValueMember { get; set; } = "";
+        public ChartValueType XValueType { get; set; } = ChartValueType.Auto;
+        public string YValueMembers { get; set; } = "";
+        public bool Enabled { get; set; } = true;
+        public Color Color { get; set; } = Color.Empty;
+        // Points added by hand; a bound DataSource is drawn instead when there is one.
+        public DataPointCollection Points { get; } = new DataPointCollection();
+    }
+}

@@ -1,0 +1,54 @@
+// Stand-in for HighPrecisionTimer.MultimediaTimer, the Windows multimedia-timer (winmm timeSetEvent) wrapper
+// that the EMU application uses to sample sensor values: a periodic timer firing Elapsed on a worker thread.
+using System;
+using System.Threading;
+
+namespace HighPrecisionTimer
+{
+    public class MultimediaTimer : IDisposable
+    {
+        private readonly object sync = new object();
+        private Timer timer;
+
+        public int Interval { get; set; } = 10;   // ms
+
+        public bool IsRunning
+        {
+            get { lock (sync) return timer != null; }
+        }
+
+        public event EventHandler Elapsed;
+
+        public void Start()
+        {
+            if (Interval <= 0)
+                throw new InvalidOperationException("Interval must be positive");
+            lock (sync)
+            {
+                if (timer != null)
+                    throw new InvalidOperationException("Timer is already running");
+                timer = new Timer(Tick, null, Interval, Interval);
+            }
+        }
+
+        public void Stop()
+        {
+            lock (sync)
+            {
+                timer?.Dispose();
+                timer = null;
+            }
+        }
+
+        public void Dispose()
+        {
+            Stop();
+        }
+
+        private void Tick(object state)
+        {
+            if (IsRunning)
+                Elapsed?.Invoke(this, EventArgs.Empty);
+        }
+    }
+}
