@@ -972,6 +972,10 @@ namespace R22R44_EMU
                             }
                             break;
 
+                        case "RotorMaximum":
+                        case "EngineMaximum":
+                        case "CHTMaximum":
+                        case "OTMaximum":
                         case "RawLogData":      // dont read this!
                             break;
 

@@ -77,9 +77,31 @@ namespace R22R44EMU.Tests
             d.CloseDevice();
         }
 
+        // Connected to the EMU of an R22 Beta (S/N 4321) with its limits, all its records read
+        public static Form1 ReadAll()
+        {
+            USBDevice d = Device();
+            d.WriteProcessor(0x1010, 20, Encoding.ASCII.GetBytes("B 4321 ".PadRight(20, '\0')));
+            float[] limits = { 81.3f, 618.8f, 266.67f, 122.22f, 0f };
+            for (int i = 0; i < limits.Length; i++)
+                d.WriteProcessor((ushort)(0x3000 + 4 * i), 4, BitConverter.GetBytes(limits[i]));
+            d.CloseDevice();
+            Form1 form = Start();
+            form.Menu("mnuReadAllData");
+            return form;
+        }
+
+        // Dialogs that no test answered: closed after a while so that the test fails instead of hanging
+        static string unexpected = "";
+        static Timer watchdog;
+        static bool answering;
+
         // Form1 as Program.Main creates it, shown
         public static Form1 Start(string file = "")
         {
+            watchdog = new Timer { Interval = 3000 };
+            watchdog.Tick += (s, e) => unexpected += answering ? "" : CloseDialogs(DialogResult.Cancel, null);
+            watchdog.Start();
             typeof(Form1).GetField("_launch_filename", Any).SetValue(null, file);
             Form1 form = new Form1();
             form.Show();
@@ -93,6 +115,10 @@ namespace R22R44EMU.Tests
             form.Call("DisconnectEMU");
             form.Close();
             form.Dispose();
+            watchdog.Dispose();
+            string dialogs = unexpected;
+            unexpected = "";
+            Assert.Equal("", dialogs);
         }
 
         public static T Get<T>(this Form1 form, string name)
@@ -126,27 +152,34 @@ namespace R22R44EMU.Tests
         }
 
         // Runs action while answering every dialog it opens with answer; returns the dialogs' captions
-        public static string Answer(DialogResult answer, Action action)
+        public static string Answer(DialogResult answer, Action action, Action<Form> prepare = null)
         {
             string captions = "";
             Timer timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
-                {
-                    captions += dialog.Text + "|";
-                    dialog.DialogResult = answer;
-                }
-            };
+            timer.Tick += (s, e) => captions += CloseDialogs(answer, prepare);
             timer.Start();
+            answering = true;
             try
             {
                 action();
             }
             finally
             {
+                answering = false;
                 timer.Stop();
                 timer.Dispose();
+            }
+            return captions;
+        }
+
+        static string CloseDialogs(DialogResult answer, Action<Form> prepare)
+        {
+            string captions = "";
+            foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
+            {
+                captions += dialog.Text + "|";
+                prepare?.Invoke(dialog);
+                dialog.DialogResult = answer;
             }
             return captions;
         }

@@ -252,7 +252,7 @@ namespace R22R44_EMU
                 this.Voltage   = (Int16)((data[37] << 8) | data[36]);
                 this.GovSwitch = data[38];
             }
-            else if (EMUlVersion == _1_3_0_15 || EMUlVersion == _1_3_0_15) // Note, no lower version than .14
+            else if (EMUlVersion == _1_3_0_15 || EMUlVersion == _1_3_0_16) // Note, no lower version than .14
             {
                 this.Voltage   = (Int16)((data[37] << 8) | data[36]);
                 this.GovEnable = (Int16)(data[38] != 0 ? 1 : 0);

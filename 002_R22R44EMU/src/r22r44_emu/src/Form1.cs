@@ -201,6 +201,7 @@ namespace R22R44_EMU
                             Flights.Add(fr);
 
                             bInFlight = false;
+                            i--;    // this record starts the next flight
                         }
 
                     }

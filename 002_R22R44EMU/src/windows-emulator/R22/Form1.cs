@@ -487,6 +487,9 @@ namespace R22R44_EMU
 
         private void NewDataPostProcess()
         {
+            ResetFlightHistory();       // the labels and graphs are built anew from the data
+            ResetExceedanceHistory();
+            GetRawItem_prev_rec = -1;
             if (emuData.RawRecordCount > 0)
             {
                 CreateDataGrid(tblRawData);
