@@ -549,8 +549,8 @@ namespace R22R44_EMU
         private void btnRTCStartCallibrate_Click(object sender, EventArgs e)
         {
             DateTime dtNow;
-            byte[] tcr = GetTCR();
             SetTCR(0);      //Just in case it was not properly cleared before
+            byte[] tcr = GetTCR();
             //setup the display progress bar
             this.progressBar1.Maximum = tcr[3] >= 2 ? tcr[3] : 10;
             progressBar1.Value = progressBar1.Maximum;
@@ -583,6 +583,7 @@ namespace R22R44_EMU
             registerAPI.SetRTCCalibration(dtNow);
 
             progressBar1.Value = 0;     //Clear the iteration status box
+            progressBar1.Maximum = 100;
             // verify just how much the current corrections impact the clock drift
             // get the time again to see where they are not in sync
             DateTime dtEMU = bFF_GetPreciseTime ? GetPreciseTime() : GetDateTime();

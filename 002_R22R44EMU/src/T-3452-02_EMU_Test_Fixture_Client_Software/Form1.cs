@@ -253,9 +253,9 @@ namespace R22R44_EMU
                 };
                 cboSampleRate.DataSource = sampleRates;
                 cboSampleRate.SelectedIndex = 0;
+                HPTimer.Elapsed += new EventHandler(tmrReadSensors_Tick);
             }
             HPTimer.Interval = (int)cboSampleRate.SelectedValue;
-            HPTimer.Elapsed += new EventHandler(tmrReadSensors_Tick);
         }
 
         private void cboSampleRate_SelectedIndexChanged(object sender, EventArgs e)

@@ -622,6 +622,8 @@ namespace R22R44_EMU
                     UpdateStatus();
                     break;
             };
+            foreach (TabPage page in tabControl1.TabPages)     // Mono, unlike .NET, leaves a page shown out of turn visible
+                if (page != tabControl1.SelectedTab) page.Hide();
             tabControl1.ResumeLayout();
         }
 
