@@ -96,6 +96,30 @@ namespace R22R44EMU.Tests
         static Timer watchdog;
         static bool answering;
 
+        // Reads the registers the technician and factory jobs change; the returned action writes them back
+        // and puts the seeded log back on the device
+        public static Action Keep()
+        {
+            USBDevice d = Device();
+            byte[] id = d.ReadProcessor(0x1010, 20), hours = d.ReadProcessor(0x2000, 4), tcr = d.ReadProcessor(0x00c2, 4);
+            byte[] limits = Enumerable.Range(0, 5).SelectMany(i => d.ReadProcessor((ushort)(0x3000 + 4 * i), 4)).ToArray();
+            d.CloseDevice();
+            return () =>
+            {
+                USBDevice w = Device();
+                w.WriteProcessor(0x1010, 20, id);
+                for (int i = 0; i < 20; i += 4)
+                    w.WriteProcessor((ushort)(0x3000 + i), 4, limits.Skip(i).Take(4).ToArray());
+                w.WriteProcessor(0x2000, 4, hours);
+                w.WriteProcessor(0x00c2, 4, tcr);
+                w.WriteProcessor(0x0040, (byte)0);
+                w.WriteProcessor(0x5000, (byte)0x01);
+                for (int i = 0; i < Seed.Length; i += 48)
+                    w.WriteProcessor(0x5100, 48, Seed.Skip(i).Take(48).ToArray());
+                w.CloseDevice();
+            };
+        }
+
         // Form1 as Program.Main creates it, shown
         public static Form1 Start(string file = "")
         {
@@ -107,6 +131,31 @@ namespace R22R44EMU.Tests
             form.Show();
             Application.DoEvents();
             return form;
+        }
+
+        // Form1 shown as the factory library would leave it (Factory loaded, tech support, the factory tabs kept);
+        // the gate in Form1_Load is not passed: the stand-in is set here
+        public static Form1 StartFactory()
+        {
+            Form1 form = Start();
+            form.Set("Factory", new R22R44_EMU_Factory.Factory());
+            form.Set("bTechSupport", true);
+            TabControl tabs = form.Get<TabControl>("tabControl1");
+            tabs.TabPages.Add(form.Get<TabPage>("tabFactory"));
+            tabs.TabPages.Add(form.Get<TabPage>("tabFactory2"));
+            return form;
+        }
+
+        // Selects a tab page as a click on its tab does
+        public static void Show(this Form1 form, string tab)
+        {
+            form.Get<TabControl>("tabControl1").SelectedTab = form.Get<TabPage>(tab);
+            Application.DoEvents();
+        }
+
+        public static void Press(this Form1 form, string button)
+        {
+            form.Get<Button>(button).PerformClick();
         }
 
         public static void Stop(Form1 form)
@@ -143,7 +192,8 @@ namespace R22R44EMU.Tests
 
         public static string Text(this Form1 form, string control)
         {
-            return form.Get<Control>(control).Text;
+            object c = form.Get<object>(control);
+            return c is ToolStripItem item ? item.Text : ((Control)c).Text;
         }
 
         public static void Menu(this Form1 form, string item)
@@ -179,7 +229,11 @@ namespace R22R44EMU.Tests
             {
                 captions += dialog.Text + "|";
                 prepare?.Invoke(dialog);
-                dialog.DialogResult = answer;
+                // Mono's file dialogs take OK only from their own Open/Save button, which checks the file name
+                if (answer == DialogResult.OK && dialog.GetType().DeclaringType == typeof(CommonDialog) && dialog.AcceptButton is Button accept)
+                    accept.PerformClick();
+                else
+                    dialog.DialogResult = answer;
             }
             return captions;
         }
