@@ -1842,16 +1842,16 @@ namespace R22R44_EMU
         private void ClearAllEMUData()
         {
             emuData = NewEMUData();
-            ClearPreviousLogData();
+            GetRawItem_prev_rec = -1;
+            ResetFlightHistory();
+            ResetExceedanceHistory();
         }
 
+        // The flights and exceedances are built anew from the log by NewDataPostProcess
         private void ClearPreviousLogData()
         {
             emuData.RawLogData = null;
             emuData.RawRecordCount = 0;
-            GetRawItem_prev_rec = -1;
-            ResetFlightHistory();
-            ResetExceedanceHistory();
         }
 
         private void ClearLog(USBDevice device)

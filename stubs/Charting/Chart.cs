@@ -71,7 +71,7 @@ namespace System.Windows.Forms.DataVisualization.Charting
                 if (!s.Enabled)
                     continue;
                 GetValues(s, out double[] xs, out double[] ys);
-                lines.Add((s, s.Color.IsEmpty ? Palette[i % Palette.Length] : s.Color, xs, ys));
+                lines.Add((s, Palette[i % Palette.Length], xs, ys));
             }
             bool secondary = lines.Exists(l => l.series.YAxisType == AxisType.Secondary);
             bool dates = lines.Exists(l => l.series.XValueType == ChartValueType.DateTime);
@@ -169,30 +169,20 @@ namespace System.Windows.Forms.DataVisualization.Charting
             g.ResetClip();
         }
 
-        // The x and y values of a series: from the bound DataTable (XValueMember / YValueMembers), else its Points.
+        // The x and y values of a series from the bound DataTable (XValueMember / YValueMembers)
         private void GetValues(Series s, out double[] xs, out double[] ys)
         {
-            if (dataSource is DataTable table)
+            DataTable table = dataSource as DataTable;
+            DataColumn xc = table?.Columns[s.XValueMember ?? ""];
+            DataColumn yc = table?.Columns[s.YValueMembers ?? ""];
+            int n = yc == null ? 0 : table.Rows.Count;
+            xs = new double[n];
+            ys = new double[n];
+            for (int i = 0; i < n; i++)
             {
-                DataColumn xc = table.Columns[s.XValueMember ?? ""];
-                DataColumn yc = table.Columns[s.YValueMembers ?? ""];
-                int n = yc == null ? 0 : table.Rows.Count;
-                xs = new double[n];
-                ys = new double[n];
-                for (int i = 0; i < n; i++)
-                {
-                    DataRow row = table.Rows[i];
-                    xs[i] = xc == null ? i + 1 : ToDouble(row[xc]);
-                    ys[i] = ToDouble(row[yc]);
-                }
-                return;
-            }
-            xs = new double[s.Points.Count];
-            ys = new double[s.Points.Count];
-            for (int i = 0; i < s.Points.Count; i++)
-            {
-                xs[i] = s.Points[i].XValue;
-                ys[i] = s.Points[i].YValue;
+                DataRow row = table.Rows[i];
+                xs[i] = xc == null ? i + 1 : ToDouble(row[xc]);
+                ys[i] = ToDouble(row[yc]);
             }
         }
 

@@ -1,7 +1,6 @@
 // Stand-in for the chart elements of System.Windows.Forms.DataVisualization.Charting (MS Chart):
 // ChartArea, Axis, Series and their collections, with only the members the EMU application sets.
 using System.Collections.ObjectModel;
-using System.Drawing;
 using System.Linq;
 
 namespace System.Windows.Forms.DataVisualization.Charting
@@ -61,10 +60,6 @@ namespace System.Windows.Forms.DataVisualization.Charting
 
     public class ChartArea : ChartNamedElement
     {
-        public ChartArea() : this("ChartArea1")
-        {
-        }
-
         public ChartArea(string name)
         {
             Name = name;
@@ -77,26 +72,10 @@ namespace System.Windows.Forms.DataVisualization.Charting
 
     public class DataPoint
     {
-        public DataPoint(double x, double y)
-        {
-            XValue = x;
-            YValue = y;
-        }
-
-        public double XValue { get; set; }
-        public double YValue { get; set; }
-    }
-
-    public class DataPointCollection : Collection<DataPoint>
-    {
     }
 
     public class Series : ChartNamedElement
     {
-        public Series() : this("Series1")
-        {
-        }
-
         public Series(string name)
         {
             Name = name;
@@ -108,8 +87,7 @@ namespace System.Windows.Forms.DataVisualization.Charting
         public ChartValueType XValueType { get; set; } = ChartValueType.Auto;
         public string YValueMembers { get; set; } = "";
         public bool Enabled { get; set; } = true;
-        public Color Color { get; set; } = Color.Empty;
-        // Points added by hand; a bound DataSource is drawn instead when there is one.
-        public DataPointCollection Points { get; } = new DataPointCollection();
+        // The chart draws its bound DataSource; the points are only cleared
+        public Collection<DataPoint> Points { get; } = new Collection<DataPoint>();
     }
 }

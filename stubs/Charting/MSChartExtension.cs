@@ -1,5 +1,5 @@
 // Stand-in for MSChartExtension (zoom and pan for MS Chart): a mouse drag zooms the X axis, the cursor
-// position in axis values goes to the callbacks, a right click or Unzoom restores the view.
+// position in axis values goes to the callbacks, Unzoom restores the view.
 using System.Drawing;
 
 namespace System.Windows.Forms.DataVisualization.Charting
@@ -15,9 +15,7 @@ namespace System.Windows.Forms.DataVisualization.Charting
 
             chart.MouseDown += (sender, e) =>
             {
-                if (e.Button == MouseButtons.Right)
-                    Unzoom(chart);
-                else if (e.Button == MouseButtons.Left && chart.PlotRectangle.Contains(e.Location))
+                if (e.Button == MouseButtons.Left && chart.PlotRectangle.Contains(e.Location))
                 {
                     dragging = true;
                     startX = e.X;
