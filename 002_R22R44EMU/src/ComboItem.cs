@@ -1,4 +1,4 @@
-namespace R22R44_EMU
+namespace SharedUsbProtocol
 {
     // An item of a combo box bound with DisplayMember "Text" and ValueMember "Value"
     public class ComboItem<TText, TValue>

@@ -38,8 +38,8 @@ namespace R22R44_EMU
             dtpStop.Top = 50;
             Button btnOK = new Button { Text = "OK", DialogResult = DialogResult.OK, Left = 100, Top = 90 };
             Button btnCancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Left = 200, Top = 90 };
-            Controls.AddRange(new Control[] { new Label { Text = "From:", Left = 15, Top = 18 }, dtpStart,
-                new Label { Text = "To:", Left = 15, Top = 53 }, dtpStop, btnOK, btnCancel });
+            Controls.AddRange(new Control[] { new Label { Text = "From:", Left = 15, Top = 18, Width = 80 }, dtpStart,
+                new Label { Text = "To:", Left = 15, Top = 53, Width = 80 }, dtpStop, btnOK, btnCancel });
             AcceptButton = btnOK;
             CancelButton = btnCancel;
         }

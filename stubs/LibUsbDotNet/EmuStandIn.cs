@@ -1,5 +1,5 @@
 // Stands in for the EMU device itself, the one device on the stand-in bus: it answers the register
-// protocol behind the endpoints as /work/shared/EMU-DEVICE.md describes it (CRC-8 frames, the
+// protocol behind the endpoints as EMU-DEVICE.md describes it (CRC-8 frames, the
 // 64-record log block read with its CRC-32, application and bootloader registers, re-enumeration).
 // The state is static: it lives in memory for the life of the process.
 using System;

@@ -90,7 +90,15 @@ public class JobTests {
         rig.Pump(() => terminal.BytesToRead >= 5);
         Assert.Equal("hello", terminal.ReadExisting());
 
-        terminal.Write("ping");
-        rig.Pump(() => Rig.Ascii(rig.Phone.Named("attributes_write").Where(c => c.Handle == 33).SelectMany(c => c.Data)) == "ping");
+        // short bursts while the program's loop runs: each reaches the phone whole, and no write is empty
+        string sent = string.Concat(Enumerable.Range(0, 100).Select(i => "ping" + i));
+        var writer = Task.Run(() => {
+            for (int i = 0; i < 100; i++) {
+                terminal.Write("ping" + i);
+                Thread.Sleep(2);
+            }
+        });
+        rig.Pump(() => writer.IsCompleted && Rig.Ascii(rig.Phone.Named("attributes_write").Where(c => c.Handle == 33).SelectMany(c => c.Data)) == sent);
+        Assert.DoesNotContain(rig.Phone.Named("attributes_write"), c => c.Handle == 33 && c.Data.Length == 0);
     }
 }

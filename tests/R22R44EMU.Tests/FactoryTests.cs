@@ -286,6 +286,10 @@ namespace R22R44EMU.Tests
                 Assert.Equal(before + 1, form.Data().RawRecordCount);
                 Assert.Equal(before + 1, form.Get<DataGridView>("tblSensorData").RowCount);
                 Assert.Equal(70f, form.Call("GetRawItem", before, Enum.Parse(typeof(Form1).Assembly.GetType("R22R44_EMU.Column_IDs"), "Rotor_Hz")));
+
+                form.Call("DisconnectEMU");
+                form.Press("btnReadSensorValues");
+                Assert.Equal("N / A", form.Text("txtConvValues"));
             }
             finally
             {

@@ -23,13 +23,18 @@ namespace R22R44EMU.Tests
             Form1 form = Rig.Start();
             try
             {
+                int labelsRight = 0, pickersLeft = 0;
                 string captions = Rig.Answer(DialogResult.OK, () => form.Menu("mnuReadRecentData"), dialog =>
                 {
                     ((frmReadDateRange)dialog).dtStart = Rig.T0.AddSeconds(30);
                     ((frmReadDateRange)dialog).dtStop = Rig.T0.AddSeconds(59);
+                    labelsRight = dialog.Controls.OfType<Label>().Max(l => l.Right);
+                    pickersLeft = dialog.Controls.OfType<DateTimePicker>().Min(p => p.Left);
                 });
                 Assert.Equal("Read Recent Data|", captions);
+                Assert.True(labelsRight <= pickersLeft, "the labels cover the date pickers");
                 Assert.Equal(30, form.Data().RawRecordCount);
+                Assert.Equal(30 * 48, form.Data().RawLogData.Length);
                 Assert.Equal(Rig.T0.AddSeconds(30), Stamp(form, 0));
                 Assert.Equal(Rig.T0.AddSeconds(59), Stamp(form, 29));
             }
@@ -71,6 +76,8 @@ namespace R22R44EMU.Tests
                 Assert.Equal(2, labels.Length);
                 Assert.StartsWith("Flight 2:\n   " + Rig.T0.AddHours(2).ToString("dd-MM-yyyy HH:mm:ss"), labels[0].Text);
                 Assert.StartsWith("Flight 1:\n   " + Rig.T0.ToString("dd-MM-yyyy HH:mm:ss"), labels[1].Text);
+                // the flight selected by the first read already has its EGT graphs
+                Assert.NotEqual(DBNull.Value, ((DataTable)form.Get<Chart>("plotEGTs").DataSource).Rows[0]["EGT1 Smooth"]);
 
                 form.Call("lblFlight_Click", labels[1], EventArgs.Empty);
                 Assert.Equal(BorderStyle.FixedSingle, labels[1].BorderStyle);

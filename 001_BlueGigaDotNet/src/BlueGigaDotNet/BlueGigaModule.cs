@@ -308,12 +308,12 @@ public class BlueGigaModule : IDisposable {
 
         Length = SerialSPP.BytesToRead;
 
-        if (SerialSPP.BytesToRead > 0) {
+        if (Length > 0) {
 
             //  clamp length to buffer size
             Length = (Length > 20 ? 20 : Length);
 
-            SerialSPP.Read(buffer, 0, buffer.Length);
+            SerialSPP.Read(buffer, 0, Length);
 
             API.WriteAttribute(33, buffer.Take(Length).ToArray());
 

@@ -1,6 +1,7 @@
 using BlueGigaDotNet;
 using HighPrecisionTimer;
 using OfficeOpenXml;
+using SharedUsbProtocol;
 using System;
 using System.Data;
 using System.IO;
@@ -276,6 +277,7 @@ namespace R22R44_EMU
             if (usbdevice == null)
             {
                 txtConvValues.Text = "N / A";
+                return;
             }
             tmrShowSensors.Enabled = false;
             DateTime Temu;

@@ -405,6 +405,7 @@ namespace R22R44_EMU
                 lblStatus.Text = "Read " + rcnt.ToString("#,###") + " records from EMU";
             }
             bReadingEMUData = false;
+            Array.Resize(ref ret, rcnt * RECORD_SIZE);
             return (ret, rcnt);
         }
 
@@ -498,10 +499,10 @@ namespace R22R44_EMU
             }
 
             lblStatus.Text = "Record Count: " + emuData.RecordCount.ToString();
+            bEGTEnabled = ScanForEGTs();
             BuildFlightHistory();
             BuildFlightLabels();
             BuildExceedanceLabels();
-            bEGTEnabled = ScanForEGTs();
             if (bEGTEnabled)
             {
                 if (tabFlightGraphData.TabPages["tabFHEGT"] == null)
