@@ -295,18 +295,14 @@ namespace R22R44_EMU
                 new string[] { "CHT", "Oil Temp", "Outside Temp" },
                 new string[] { "Manifold Pressure", "Ambient Pressure" },
                 new string[] { "EGT1", "EGT2", "EGT3", "EGT4", "EGT5", "EGT6" } };
-            string[] yTitles = { "Percent", "Temperature (C)", "Pressure (inHg)", "Temperature (C)" };
             for (int i = 0; i < charts.Length; i++)
             {
                 charts[i].Name = chartNames[i];
                 charts[i].Dock = DockStyle.Fill;
                 charts[i].ChartAreas.Add(new ChartArea("ChartArea1"));
-                charts[i].ChartAreas[0].AxisX.Title = "Time (UTC)";
-                charts[i].ChartAreas[0].AxisY.Title = yTitles[i % 4];
                 foreach (string name in seriesNames[i % 4])
                 {
                     Series series = new Series(name);
-                    series.ChartType = SeriesChartType.Line;
                     series.XValueType = ChartValueType.DateTime;
                     if (name == "Outside Temp")
                         series.YAxisType = AxisType.Secondary;

@@ -5,9 +5,7 @@ using System.Linq;
 
 namespace System.Windows.Forms.DataVisualization.Charting
 {
-    public enum ChartValueType { Auto, Double, DateTime }
-
-    public enum SeriesChartType { Line }
+    public enum ChartValueType { Auto, DateTime }
 
     public enum AxisType { Primary, Secondary }
 
@@ -81,7 +79,6 @@ namespace System.Windows.Forms.DataVisualization.Charting
             Name = name;
         }
 
-        public SeriesChartType ChartType { get; set; } = SeriesChartType.Line;
         public AxisType YAxisType { get; set; } = AxisType.Primary;
         public string XValueMember { get; set; } = "";
         public ChartValueType XValueType { get; set; } = ChartValueType.Auto;

@@ -5,7 +5,7 @@ using System.Threading;
 
 namespace HighPrecisionTimer
 {
-    public class MultimediaTimer : IDisposable
+    public class MultimediaTimer
     {
         private readonly object sync = new object();
         private Timer timer;
@@ -21,12 +21,8 @@ namespace HighPrecisionTimer
 
         public void Start()
         {
-            if (Interval <= 0)
-                throw new InvalidOperationException("Interval must be positive");
             lock (sync)
             {
-                if (timer != null)
-                    throw new InvalidOperationException("Timer is already running");
                 timer = new Timer(Tick, null, Interval, Interval);
             }
         }
@@ -38,11 +34,6 @@ namespace HighPrecisionTimer
                 timer?.Dispose();
                 timer = null;
             }
-        }
-
-        public void Dispose()
-        {
-            Stop();
         }
 
         private void Tick(object state)

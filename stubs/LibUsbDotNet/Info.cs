@@ -32,13 +32,8 @@ namespace LibUsbDotNet.Info
 
     public class UsbEndpointInfo
     {
-        internal UsbEndpointInfo(byte id, EndpointType type)
+        internal UsbEndpointInfo()
         {
-            EndpointID = id;
-            Type = type;
         }
-
-        public byte EndpointID { get; }
-        public EndpointType Type { get; }
     }
 }

@@ -13,7 +13,7 @@ namespace LibUsbDotNet.Main
 
     public enum WriteEndpointID : byte { Ep02 = 0x02 }
 
-    public enum EndpointType : byte { Control = 0, Isochronous = 1, Bulk = 2, Interrupt = 3 }
+    public enum EndpointType : byte { Bulk = 2 }
 
     public class UsbDeviceFinder
     {

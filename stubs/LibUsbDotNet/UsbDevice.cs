@@ -90,14 +90,14 @@ namespace LibUsbDotNet
 
         public UsbEndpointReader OpenEndpointReader(ReadEndpointID readEndpointID, int readBufferSize, EndpointType endpointType)
         {
-            UsbEndpointReader reader = new UsbEndpointReader(this, new UsbEndpointInfo((byte)readEndpointID, endpointType));
+            UsbEndpointReader reader = new UsbEndpointReader(this, new UsbEndpointInfo());
             endpoints.Add(reader);
             return reader;
         }
 
         public UsbEndpointWriter OpenEndpointWriter(WriteEndpointID writeEndpointID, EndpointType endpointType)
         {
-            UsbEndpointWriter writer = new UsbEndpointWriter(this, new UsbEndpointInfo((byte)writeEndpointID, endpointType));
+            UsbEndpointWriter writer = new UsbEndpointWriter(this, new UsbEndpointInfo());
             endpoints.Add(writer);
             return writer;
         }

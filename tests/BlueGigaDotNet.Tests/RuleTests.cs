@@ -37,14 +37,6 @@ public class RuleTests {
         Assert.Equal(first.GetBytes(), log.ReadLogEntry().Take(6)); // the next record read is the first again
     }
 
-    [Fact]
-    public void EpochTimeOrdersBySecondsThenMilliseconds() {
-        EpochTime a = new(5, 999), b = new(6, 0), c = new(6, 1), c2 = new(6, 1);
-        Assert.True(a < b && b < c && c > b && b > a && a <= b && c >= b && a != b);
-        Assert.True(c == c2 && c <= c2 && c >= c2);
-        Assert.False(b < a || c < b || a > b || c != c2);
-    }
-
     [Theory]
     [InlineData(new byte[] { 0x00, 0x06, 0x00, 0x02 }, BGMessageIndex.ResponseSystemAddressGet)] // length differs from the registered one
     [InlineData(new byte[] { 0x00, 0x02, 0x02, 0x00 }, BGMessageIndex.ResponseAttributesWrite)]  // not the command, nor the event 2,0

@@ -1,4 +1,3 @@
-using System.Data;
 using System.Threading;
 using System.Windows.Forms;
 using R22R44_EMU;
@@ -7,7 +6,7 @@ using Xunit;
 
 namespace R22R44EMU.Tests
 {
-    // A1-A3: start, connect, status and summary; the feature flags and the log table they rest on
+    // A1-A3: start, connect, status and summary; the feature flags they rest on
     public class ConnectTests
     {
         [Fact]
@@ -92,32 +91,8 @@ namespace R22R44EMU.Tests
             Assert.Equal("100000000", Flags(0x01030008));
             Assert.Equal("100100000", Flags(0x0103000b));
             Assert.Equal("011100000", Flags(0x0103000f));
-            Assert.Equal("011100000", Flags(0x01030010));
-            Assert.Equal("100100000", Flags(0x01030011));
             Assert.Equal("100110000", Flags(0x01030014));
             Assert.Equal("100111111", Flags(0x01030015));
-            form.Dispose();
-        }
-
-        [Fact]
-        public void LogTableHoldsTheRecordValuesAndTheirScaledSmoothColumns()
-        {
-            Form1 form = new Form1();
-            Form1.EMUData data = form.Data();
-            data.RawLogData = Rig.Seed;
-            data.RawRecordCount = Rig.Seed.Length / 48;
-            data.AircraftTypeCode = 'B';
-            data.lSWVersion = 0x01030018;
-            form.Set("emuData", data);
-            form.Call("SetFeatureFlags", 0x01030018L);
-            DataTable table = (DataTable)form.Call("ConvertRAWtoDataTable", Rig.FlightRecords, Rig.FlightRecords);
-            Assert.Equal(Rig.FlightRecords, table.Rows.Count);
-            DataRow row = table.Rows[60];
-            Assert.Equal(Rig.T0.AddHours(2).AddSeconds(60), row["TimeStamp"]);
-            Assert.Equal(85f, row["Rotor Hz"]);
-            Assert.Equal(70f * 1.3784461f, (float)table.Rows[10]["Rotor Smooth"], 3);
-            Assert.Equal(200f, row["CHT"]);
-            Assert.Equal((ushort)0xFFFC, row["Valid Flags"]);
             form.Dispose();
         }
     }

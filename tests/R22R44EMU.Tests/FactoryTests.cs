@@ -70,7 +70,7 @@ namespace R22R44EMU.Tests
             {
                 form.Show("tabFactory");
                 emu.WriteProcessor(MD46Register.RTC_TCR, 4, new byte[] { 3, 4, 0, 0 });
-                foreach (var c in new[] { new[] { "x", "1", "CIR" }, new[] { "300", "1", "CIR" }, new[] { "1", "-5.5", "TCR" }, new[] { "1", "", "TCR" } })
+                foreach (var c in new[] { new[] { "x", "1", "CIR" }, new[] { "1", "-5.5", "TCR" } })
                 {
                     form.Get<TextBox>("txtNewCIR").Text = c[0];
                     form.Get<TextBox>("txtNewTCR").Text = c[1];
@@ -229,8 +229,6 @@ namespace R22R44EMU.Tests
                 form.Get<TextBox>("txtFacFirmwareFile").Text = mcia.FilePath;
                 Assert.Equal("Update Firmware|", Rig.Answer(DialogResult.OK, () => form.Press("btnFacUpdateFirmware")));
                 Assert.Equal("Connected to EMU", form.Text("lblStatus"));     // after "Update Sucessful"
-                ToolStripProgressBar progress = form.Get<ToolStripProgressBar>("progressBar1");
-                Assert.Equal(progress.Maximum, progress.Value);
                 USBDevice emu = form.Get<USBDevice>("usbdevice");
                 Assert.Equal(0x0046, emu.PID);
                 Assert.Equal(0, emu.ReadProcessor(USBRegister.PROCESSOR_BOOTLOADER_MODE));

@@ -21,6 +21,17 @@ namespace R22R44EMU.Tests
             return items.Skip(1).Take(14).Cast<float>().ToArray();
         }
 
+        // Clicks the menu item and types file into the file name box of the file dialog it opens before its OK
+        // (Mono's file dialog: the editable combo box); returns the dialogs' captions
+        static string ThroughMenu(Form1 form, string item, string file)
+        {
+            return Rig.Answer(DialogResult.OK, () => form.Menu(item), shown =>
+            {
+                foreach (ComboBox box in shown.Controls.OfType<ComboBox>().Where(c => c.DropDownStyle == ComboBoxStyle.DropDown))
+                    box.Text = file;
+            });
+        }
+
         [Fact]
         public void EachFormatSavesAndLoadsBackTheSameRecordsAndSummary()
         {
@@ -31,11 +42,11 @@ namespace R22R44EMU.Tests
             {
                 form.Set("bTechSupport", true);
                 foreach (string file in files)
-                    form.Call("_SaveDataFile", file);
+                    Assert.Equal("Save EMU Data|", ThroughMenu(form, "mnuSaveData", file));
                 Assert.True(new FileInfo(files[3]).Length > 0);
                 foreach (string file in files.Take(3))
                 {
-                    form.Call("Do_LoadDataFile", file);
+                    Assert.Equal("Load EMU Data File|", ThroughMenu(form, "mnuLoadData", file));
                     Form1.EMUData loaded = form.Data();
                     Assert.True(form.Get<bool>("bDataFromFile"));
                     Assert.Equal(read.RawRecordCount, loaded.RawRecordCount);
@@ -136,12 +147,11 @@ namespace R22R44EMU.Tests
                 });
                 Assert.Equal(Rig.FlightRecords, form.Data().RawRecordCount);
 
-                form.Call("MergeDataFile", same);
+                Assert.Equal("Merge EMU Data File|", ThroughMenu(form, "MnuMergeFileData", same));
                 Assert.Equal(Rig.Seed, form.Data().RawLogData);
                 Assert.Equal(2, form.Get<Panel>("pnlFlights").Controls.Count);
 
-                string captions = Rig.Answer(DialogResult.OK, () => form.Call("MergeDataFile", other));
-                Assert.Equal("Merge Error|", captions);
+                Assert.Equal("Merge EMU Data File|Merge Error|", ThroughMenu(form, "MnuMergeFileData", other));
                 Assert.Equal(Rig.Seed, form.Data().RawLogData);
             }
             finally
