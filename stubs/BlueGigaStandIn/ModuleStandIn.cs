@@ -54,10 +54,10 @@ public class ModuleStandIn : IDisposable {
         Send(0x80, 2, 1, 0, Lo(handle), Hi(handle), Lo(offset), Hi(offset), 22);
     }
 
-    public void Write(ushort handle, byte[] data) {
+    public void Write(ushort handle, byte[] data, ushort offset = 0) {
         Phone();
         // attributes_value: [connection][reason: write request user][handle][offset][len][data]
-        Send(0x80, 2, 0, new byte[] { 0, 2, Lo(handle), Hi(handle), 0, 0, (byte)data.Length }.Concat(data).ToArray());
+        Send(0x80, 2, 0, new byte[] { 0, 2, Lo(handle), Hi(handle), Lo(offset), Hi(offset), (byte)data.Length }.Concat(data).ToArray());
     }
 
     public void Disconnect() {

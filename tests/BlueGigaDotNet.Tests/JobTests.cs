@@ -61,20 +61,22 @@ public class JobTests {
         uint start = rig.Module.Server.LogServer.LogReadStartTime.Seconds + 100; // the first flight has 150+ records, 1 s apart
         static byte[] Time(uint s) => BitConverter.GetBytes(s).Concat(new byte[2]).ToArray();
 
-        rig.Write(21, 0x50, 0x20, 0, 6); rig.Write(25, Time(start));
+        byte[] block = Time(start).Concat(new byte[34]).ToArray(); // the whole 40-byte register block, in two 20-byte chunks
+        rig.Write(21, 0x50, 0x20, 0, 6); rig.Write(25, block.Take(20).ToArray()); rig.Write(25, block.Skip(20).ToArray(), 20);
         rig.Write(21, 0x50, 0x30, 0, 6); rig.Write(25, Time(start + 3));
         rig.Write(21, 0x51, 0x00, 0, 1); rig.Write(25, 1);
         rig.Pump(() => !rig.Module.Server.LogDumpEnabled);
 
         var chunks = rig.Phone.Named("attributes_send");
         Assert.All(chunks, c => Assert.Equal(25, c.Handle));
-        Assert.Equal(Enumerable.Range(0, chunks.Length).Select(i => (byte)(i % 2)), chunks.Select(c => c.Data[0])); // each record in 2 numbered chunks
-        var records = chunks.Chunk(2).Select(pair => pair[0].Data.Skip(1).Concat(pair[1].Data.Skip(1)).ToArray()).ToArray();
+        Assert.Equal(Enumerable.Range(0, chunks.Length).Select(i => (byte)(i % 3)), chunks.Select(c => c.Data[0])); // each record in 3 numbered chunks
+        var records = chunks.Chunk(3).Select(record => record.SelectMany(c => c.Data.Skip(1)).ToArray()).ToArray();
         Assert.InRange(records.Length, 2, 4); // stopped at the end time
         Assert.Equal(start, BitConverter.ToUInt32(records[0], 0));
         var log = new RegisterServer().LogServer; // the same generated log
         log.LogReadStartTime = new EpochTime(start);
         Assert.All(records, record => Assert.Equal(log.ReadLogEntry(), record));
+        Assert.All(records, record => Assert.Equal(record, new LogEntry(record).GetBytes())); // whole entries, that parse back
     }
 
     [Fact]

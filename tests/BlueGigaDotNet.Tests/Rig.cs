@@ -55,9 +55,11 @@ sealed class Rig : IDisposable {
         return Phone.Named("attributes_user_read_response").Last().Data;
     }
 
-    public void Write(ushort handle, params byte[] data) {
+    public void Write(ushort handle, params byte[] data) => Write(handle, data, 0);
+
+    public void Write(ushort handle, byte[] data, ushort offset) {
         int before = Phone.Named("attributes_user_write_response").Length;
-        Phone.Write(handle, data);
+        Phone.Write(handle, data, offset);
         Pump(() => Phone.Named("attributes_user_write_response").Length > before);
     }
 

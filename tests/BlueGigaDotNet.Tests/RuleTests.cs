@@ -35,6 +35,33 @@ public class RuleTests {
         Assert.True(log.LogReadStartTime == first);
         Assert.True(log.LogReadEndTime == last);
         Assert.Equal(first.GetBytes(), log.ReadLogEntry().Take(6)); // the next record read is the first again
+
+        log.LogReadStartTime = new EpochTime(uint.MaxValue);
+        log.LogReadEndTime = new EpochTime(0);
+        Assert.True(log.LogReadStartTime == last);
+        Assert.True(log.LogReadEndTime == first);
+    }
+
+    [Fact]
+    public void AttributeReadIsSentAndAPacketParsesBackToItsOwnBytes() {
+        var api = new BlueAPI();
+        byte[] sent = null;
+        api.Output = packet => sent = packet.GetMessagePayload();
+        api.ReadAttribute(21, 2);
+        Assert.Equal(new byte[] { 0x00, 0x04, 0x02, 0x01, 21, 0, 2, 0 }, sent);
+
+        var parsed = new CommandPacket(sent);
+        Assert.Equal(BGCommandResponse.AttributesRead, parsed.header.CommandResponse);
+        Assert.Equal(sent, parsed.GetMessagePayload());
+    }
+
+    [Fact]
+    public void OddLengthHexTakesTheSmallestTypeThatHoldsIt() {
+        var value = new GATTValue();
+        Assert.True(value.StringToHex("7"));
+        Assert.Equal((byte)7, value.Value);
+        Assert.True(value.StringToHex("1A2"));
+        Assert.Equal((short)0x1A2, value.Value);
     }
 
     [Theory]

@@ -291,6 +291,11 @@ namespace BlueGigaDotNet
                 0xB,
                 ResponseHandler));
 
+            API.Add(BGMessageIndex.CommandAttributesRead, new Message( // HOST->LOCAL    ::   { cmd_attributes_read, 4 bytes payload }
+                new MessageHeader() { Direction = 0x00, Type = BGMessageType.CommandResponse, Length = 4, Class = BGClass.Attributes, CommandResponse = BGCommandResponse.AttributesRead },
+                0x44,
+                CommandHandler));
+
 
 
 

@@ -415,8 +415,8 @@ public class BlueGigaModule : IDisposable {
                     RegisterData = RegisterData.Concat(args.Data).ToArray();
                 }
 
-                if (args.Data.Length < 20) {
-                    /* This is the last bit of data */
+                if (args.Data.Length < 20 || RegisterData.Length >= 40) {
+                    /* This is the last bit of data: a short chunk or the whole 40-byte block */
                     if (!Server.WriteRegisterData(RegisterData)) {
                         result = 0x1;
                     }

@@ -19,7 +19,7 @@ public class CommandPacket {
             header.Type = (BGMessageType)buffer[0];
             header.Length = buffer[1];
             header.Class = (BGClass)buffer[2];
-            header.CommandResponse = (BGCommandResponse)buffer[3];
+            header.CommandResponse = (BGCommandResponse)(buffer[2] << 8 | buffer[3]);
             byte i = (byte)HeaderLength;
             while (i < buffer.Length) {
                 payload[i - HeaderLength] = buffer[i++];
@@ -32,7 +32,7 @@ public class CommandPacket {
         List<byte> msg = new List<byte>();
 
         msg.AddRange(header.Data);
-        msg.AddRange(payload);
+        msg.AddRange(payload.Take(header.Length));
 
         return msg.ToArray();
     }

@@ -10,11 +10,11 @@ public class GATTValue {
 
     public string AsString => (string)Value;
 
-    public uint AsUInt32 => (uint)Value;
+    public uint AsUInt32 => (uint)Convert.ToInt64(Value);
 
     public bool StringToHex(string value) {
         bool convSuccess = false;
-        int charLen = value.Length / 2;
+        int charLen = (value.Length + 1) / 2;
 
         long longResult;
         uint uintResult;

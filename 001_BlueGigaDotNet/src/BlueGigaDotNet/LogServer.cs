@@ -26,7 +26,7 @@ namespace BlueGigaDotNet
                     }
                     else
                     {
-                        startTime = Logs.First(x => x.TimeStamp >= value).TimeStamp;
+                        startTime = (Logs.FirstOrDefault(x => x.TimeStamp >= value) ?? Logs.Last()).TimeStamp;
                     }
                     NextLogIndex = FindTimeIndex(startTime);
                 }
@@ -52,7 +52,7 @@ namespace BlueGigaDotNet
                     }
                     else
                     {
-                        endTime = Logs.Last(x => x.TimeStamp <= value).TimeStamp;
+                        endTime = (Logs.LastOrDefault(x => x.TimeStamp <= value) ?? Logs.First()).TimeStamp;
                     }
                 }
                 else
@@ -160,7 +160,7 @@ namespace BlueGigaDotNet
                 }
                 
                 //add spacing
-                int rand = random.Next(1, span/2);
+                int rand = random.Next(1, Math.Max(1, span/2));
                 time.AddSeconds(rand);
                 span -= rand;
             }

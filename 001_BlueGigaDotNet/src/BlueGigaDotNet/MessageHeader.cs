@@ -111,7 +111,7 @@ public class MessageHeader {
     }
 
     public override int GetHashCode() {
-        return base.GetHashCode();
+        return (Type, Class, Instruction, Event, CommandResponse, Direction).GetHashCode();
     }
 
     public byte[] ToBytes() {

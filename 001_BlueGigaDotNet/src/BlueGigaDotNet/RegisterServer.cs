@@ -198,7 +198,7 @@ namespace BlueGigaDotNet
         public void LoadLogFromFile(string infile)
         {
             FileInfo info = new FileInfo(infile);
-            if (info.Extension != "csv")
+            if (info.Extension != ".csv")
             {
                 return;
             }

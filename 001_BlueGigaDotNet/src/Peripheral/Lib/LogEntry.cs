@@ -89,8 +89,10 @@ public class LogEntry {
 		bw.Write(ManifoldPressure);
 		bw.Write(AmbientPressure);
 		bw.Write(ExceedanceFlags);
+		bw.Write(SampleRate);
 		bw.Write(GovernorVoltage);
 		bw.Write(EnableVoltage);
+		bw.Write(GovernorSwitch);
 
 		bw.Flush();
 
