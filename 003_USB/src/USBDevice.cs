@@ -40,7 +40,7 @@ namespace USB
         }
         public USBDevice(IUsbDeviceNotifyInfo info)
         {
-            UsbRegistry reg = UsbDevice.AllDevices.Find((x) => x.Device.Info.SerialString == info.SerialNumber);
+            UsbRegistry reg = UsbDevice.AllDevices.Find((x) => x.Device != null && x.Device.Info.SerialString == info.SerialNumber);
             if(reg != null)
             {
                 m_deviceHandle = reg.Device;
@@ -58,7 +58,7 @@ namespace USB
 
         public USBDevice(string serial)
         {
-            UsbRegistry reg = UsbDevice.AllLibUsbDevices.Find((x) => x.Device.Info.SerialString == serial);
+            UsbRegistry reg = UsbDevice.AllLibUsbDevices.Find((x) => x.Device != null && x.Device.Info.SerialString == serial);
             if(reg != null)
             {
                 m_deviceHandle = reg.Device;
@@ -176,6 +176,7 @@ namespace USB
                     {
                         Console.WriteLine("Could not set configuration");
                         Console.WriteLine(UsbDevice.LastErrorString);
+                        m_deviceHandle.Close();
                         return false;
                     }
 
@@ -183,12 +184,18 @@ namespace USB
                     {
                         Console.WriteLine("Could not claim interface");
                         Console.WriteLine(UsbDevice.LastErrorString);
+                        m_deviceHandle.Close();
                         return false;
                     }
 
                     read_bulk_ep = m_deviceHandle.OpenEndpointReader(ReadEndpointID.Ep01, READ_BUFFER_SIZE, EndpointType.Bulk);
 
                     write_bulk_ep = m_deviceHandle.OpenEndpointWriter(WriteEndpointID.Ep02, EndpointType.Bulk);
+                }
+                else
+                {
+                    Console.WriteLine("Device is not a whole USB device");
+                    return false;
                 }
                 ReadProcessor(USBRegister.VERSION, 4);
                 ReadProcessor(USBRegister.VERSION, 4);
@@ -211,12 +218,12 @@ namespace USB
             {
                 CloseDevice();
 
-                while (UsbDevice.AllLibUsbDevices.Count == 0)
+                if (UsbDevice.AllLibUsbDevices.Count == 0)
                 {
                     Thread.Sleep(100);
                 }
 
-                UsbRegistry find_reg = UsbDevice.AllLibUsbDevices.Find((x) => x.Device.Info.SerialString == m_serialnum);
+                UsbRegistry find_reg = UsbDevice.AllLibUsbDevices.Find((x) => x.Device != null && x.Device.Info.SerialString == m_serialnum);
 
                 if (find_reg != null && find_reg.Device != null)
                 {
@@ -278,6 +285,7 @@ namespace USB
                     {
                         Console.WriteLine("Failure");
                         Console.WriteLine(UsbDevice.LastErrorString);
+                        return false;
                     }
 
                     return true;
@@ -306,6 +314,7 @@ namespace USB
                     {
                         Console.WriteLine("Failure - ");
                         Console.WriteLine(UsbDevice.LastErrorString);
+                        return false;
                     }
 
                     return true;
@@ -334,6 +343,7 @@ namespace USB
                     {
                         Console.WriteLine("Failure - ");
                         Console.WriteLine(UsbDevice.LastErrorString);
+                        return false;
                     }
 
                     return true;
@@ -569,7 +579,7 @@ namespace USB
 
         public UInt32 ReadProcessorUInt32(ushort reg, int numBytes = 4)
         {
-            byte[] data = new byte[4];
+            byte[] data = new byte[0];
 
             UInt32 return_data = 0;
 
@@ -594,7 +604,7 @@ namespace USB
 
         public ushort ReadProcessorUInt16(ushort reg, int numBytes = 2)
         {
-            byte[] data = new byte[2];
+            byte[] data = new byte[0];
 
             ushort return_data = 0;
 

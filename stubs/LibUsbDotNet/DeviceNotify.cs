@@ -35,6 +35,9 @@ namespace LibUsbDotNet.DeviceNotify
             notifier.Raise(new DeviceNotifyEventArgs(type, new UsbDeviceNotifyInfo(EmuStandIn.Serial, EmuStandIn.VID, pid)));
         }
 
+        // A volume (a drive, not a USB device) mounted or removed: the notification carries no device
+        public static void RaiseVolume(EventType type) => notifier.Raise(new DeviceNotifyEventArgs(type, null));
+
         private class Notifier : IDeviceNotifier
         {
             public event EventHandler<DeviceNotifyEventArgs> OnDeviceNotify;

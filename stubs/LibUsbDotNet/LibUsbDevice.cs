@@ -34,3 +34,15 @@ namespace LibUsbDotNet.LibUsb
         public bool ResetDevice() => IsOpen && Attached;
     }
 }
+
+namespace LibUsbDotNet.WinUsb
+{
+    // Stands in for LibUsbDotNet.WinUsb.WinUsbDevice: a device behind the WinUSB driver, which takes no
+    // whole-device (IUsbDevice) calls
+    public class WinUsbDevice : UsbDevice
+    {
+        public WinUsbDevice(UsbRegistry registry) : base(registry)
+        {
+        }
+    }
+}

@@ -5,6 +5,7 @@ using System.Text;
 using LibUsbDotNet;
 using LibUsbDotNet.DeviceNotify;
 using LibUsbDotNet.Main;
+using LibUsbDotNet.WinUsb;
 using USB;
 using Utilities;
 using Xunit;
@@ -47,6 +48,11 @@ namespace USB.Tests
             {
                 Assert.Equal("0x0046", d.PRODUCT_ID);
                 Assert.Equal(new byte[] { 0x18, 0, 3, 1 }, d.Version);
+
+                // Behind another driver than libusb nothing is opened, and Open says so
+                USBDevice winusb = new USBDevice(new WinUsbDevice(UsbDevice.AllDevices.First()));
+                Assert.False(winusb.Open());
+                Assert.False(winusb.IsOpen);
 
                 byte[] oldId = d.ReadProcessor(Identifier, 20);
                 byte[] oldLimit = d.ReadProcessor(LimitRotor, 4);
@@ -95,10 +101,12 @@ namespace USB.Tests
                 Assert.True(d.ReadProcessor(LogReadControl, 48 * 64, ref block));
                 Assert.Equal(records.Skip(65).SelectMany(r => r).ToArray(), block);
 
-                // Nothing left to answer: the read fails and the filler comes back
+                // Nothing left to answer: the read fails and the filler comes back, or the number reads' error value
                 Assert.Equal(new byte[] { 0x85, 0x85, 0x85, 0x85 }, d.ReadProcessor(LogReadControl, 48));
                 Assert.False(d.ReadProcessor(LogReadControl, 48 * 64, ref block));
                 Assert.Equal(new byte[] { 0x85, 0x85 }, d.ReadProcessor(0x7000, 2));
+                Assert.Equal(0xFFFFFFFFu, d.ReadProcessorUInt32(0x7000));
+                Assert.Equal(0xFFFF, d.ReadProcessorUInt16(0x7000));
             }
             finally
             {
@@ -110,7 +118,7 @@ namespace USB.Tests
         public void Manager_RebootsToBootloaderAndBack_WithRemoveAndAttachEvents()
         {
             List<string> events = new List<string>();
-            using (USBManager manager = new USBManager(0xFFFF, 0x0046))
+            using (USBManager manager = new USBManager(0xFFFF, 0x0046), other = new USBManager(0x1234, 0x5678))
             {
                 manager.DeviceRemoved += (s, e) => { lock (events) events.Add("removed " + e.SerialNumber); };
                 manager.DeviceAttached += (s, e) => { lock (events) events.Add("attached " + e.SerialNumber); };
@@ -119,6 +127,8 @@ namespace USB.Tests
                 string serial = d.SerialString;
                 Assert.False(string.IsNullOrEmpty(serial));
                 Assert.Same(d, manager.FindUSB(serial));
+                DeviceNotifier.RaiseVolume(EventType.DeviceArrival);
+                Assert.Same(d, Assert.Single(manager.Devices));
                 Assert.True(d.Open());
                 try
                 {
@@ -146,6 +156,7 @@ namespace USB.Tests
 
                 lock (events)
                     Assert.Equal(new[] { "removed " + serial, "attached " + serial, "removed " + serial, "attached " + serial }, events);
+                Assert.Empty(other.Devices);
             }
         }
     }

@@ -39,11 +39,15 @@ namespace USB.Tests
             USBUpdateFile saved = new USBUpdateFile(path);
             Assert.True(saved.AddImage(proc, "PROC"));
             Assert.True(saved.AddImage(fpga, "FPGA"));
+            Assert.False(saved.AddImage(Path.Combine(dir, "missing.bin"), "PBTL"));
             Assert.True(saved.Save());
 
             USBUpdateFile loaded = new USBUpdateFile(path);
             Assert.True(loaded.IsValid);
             Assert.Equal(saved.FileCRC, loaded.FileCRC);
+            Assert.Equal((uint)new FileInfo(path).Length, loaded.FileLength);
+            using (BinaryReader br = new BinaryReader(File.OpenRead(path)))
+                Assert.Equal(loaded.FileCRC, USBUpdateFile.StreamCRC(br));
             Assert.Equal(2, loaded.Images.Count);
             Assert.Equal(saved.Images.Select(i => i.ImageType), loaded.Images.Select(i => i.ImageType));
             for (int i = 0; i < 2; i++)

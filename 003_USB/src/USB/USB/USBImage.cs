@@ -220,7 +220,7 @@ namespace USB
                 /*  [UInt32 LoadMapString] [UInt32 StartAddress] [UInt32 SignatureAddress] [UInt32 MemoryEnd] [UInt32] [UInt32] [UInt32] [UInt32] */ // 32 bytes
 
                 bw.Write(this.Payload.Length); // Length 
-                char[] ch = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Take(this.ImageType.ToCharArray(), 4));
+                char[] ch = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Take(this.ImageType.PadRight(4, '\0').ToCharArray(), 4));
                 bw.Write(ch); // Type
                 bw.Write(this.Version); // Version
                 bw.Write((ushort)0);    // Pad short

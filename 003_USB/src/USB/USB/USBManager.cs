@@ -77,7 +77,7 @@ namespace USB
 
         public bool RebootUSB(USBDevice device, bool bootloader)
         {
-            USBDevice d = FindUSB(device.SerialString);
+            USBDevice d = FindUSB(device.SerialString) ?? device;
             if ( d != device )
                 Console.WriteLine("Reboot references aren't equal");
 
@@ -143,6 +143,8 @@ namespace USB
 
         public void RefreshDevices()
         {
+            foreach (USBDevice dev in devices)
+                dev.CloseDevice();
             devices.Clear();
 
 
@@ -180,6 +182,7 @@ namespace USB
 
         public void Dispose()
         {
+            UsbDeviceNotifier.OnDeviceNotify -= OnDeviceNotifyEvent;
             foreach (USBDevice device in devices)
             {
                 device.CloseDevice();
@@ -193,7 +196,7 @@ namespace USB
             // Handling Attached
             USBEventArgs ueargs = new USBEventArgs();
             ueargs.Event = e.EventType;
-            if (e.EventType == EventType.DeviceArrival)
+            if (e.EventType == EventType.DeviceArrival && e.Device != null)
             {
                 Console.WriteLine("USB Event - Device Arrival 0x{0:X4} : 0x{1:X4}", e.Device.IdVendor, e.Device.IdProduct);
 
@@ -201,13 +204,17 @@ namespace USB
                 {
                     d = devices.Find(x => x.SerialString == e.Device.SerialNumber);
                 }
-                else  // Device is not yet existing in list, create the device
+                else if ((this.PID == 0 && this.VID == 0) || (this.PID == 0 && e.Device.IdVendor == this.VID) || (e.Device.IdProduct == this.PID && e.Device.IdVendor == this.VID))
                 {
+                    // Device is not yet existing in list, create the device
                     d = new USBDevice(e.Device.SerialNumber);
                 }
+                else  // Device of another vendor/product: not for this manager
+                    return;
                 // Add or UpdateDevice
                 ueargs.Device = d;
                 ueargs.SerialNumber = e.Device.SerialNumber;
+                d.IsAttached = true;
                 if (!devices.Contains(d))
                     devices.Add(d);
 

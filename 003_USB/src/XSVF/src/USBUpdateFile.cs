@@ -107,7 +107,7 @@ namespace USB
                         buffer[FILE_HEADER_CRC_OFFSET - totalBytesRead + i] = 0;
                     }
                 }
-                crc = ~CRC32.CalcCRC32(buffer, bytesRead, crc);
+                crc = CRC32.CalcCRC32(buffer, bytesRead, crc);
                 totalBytesRead += bytesRead;
             } while (bytesRead > 0);
             crc = ~crc;
@@ -158,18 +158,16 @@ namespace USB
                 images.Clear();
                 for (int i = 0; i < imageCnt; i++)
                 {
-                    using (USBImage img = new USBImage())
-                    {
-                        img.Read(br);
-                        uint crc = ~CRC32.CalcCRC32(img.Payload, img.Payload.Length, 0xffffffff);
+                    USBImage img = new USBImage();
+                    img.Read(br);
+                    uint crc = ~CRC32.CalcCRC32(img.Payload, img.Payload.Length, 0xffffffff);
 
-                        if (img.CRC == crc)
-                            images.Add(img);
-                        else
-                        {
-                            Console.WriteLine("Image Payload CRC does not match Image Header");
-                            Console.WriteLine("Could not add image " + i + " - " + img.ImageType);
-                        }
+                    if (img.CRC == crc)
+                        images.Add(img);
+                    else
+                    {
+                        Console.WriteLine("Image Payload CRC does not match Image Header");
+                        Console.WriteLine("Could not add image " + i + " - " + img.ImageType);
                     }
                 }
             }
@@ -193,11 +191,12 @@ namespace USB
         public bool AddImage(string buildImage, string imageType)
         {
             USBImage image = new USBImage();
-            image.LoadFromFile(buildImage, imageType);
+            if (!image.LoadFromFile(buildImage, imageType))
+                return false;
             // Remove other image of same type
             images.RemoveAll(x => (((x.ImageType == image.ImageType))));
 
-            // Add image assuming no errors loading
+            // Add image, loaded without errors
             images.Add(image);
             imageCnt = (byte)images.Count;
 
@@ -264,7 +263,7 @@ namespace USB
 
             // Update File Length
             bw.Seek(FILE_HEADER_FILE_LEN_OFFSET, SeekOrigin.Begin);
-            bw.Write(writeSize);
+            bw.Write(FILE_HEADER_SIZE + writeSize);
             bw.Flush();
 
             bw.Close();
