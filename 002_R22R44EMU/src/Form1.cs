@@ -644,7 +644,7 @@ namespace R22R44_EMU
                 dErrSqrErrMeasure += (offset * offset);
 
                 txtResult = string.Format("Elapsed time {0:#,0.000} seconds", (milliseconds / 1000)) + sCRLF;
-                txtResult += string.Format("Clock drift is {0:#,0.000} ms", (offset * 1000)) + sCRLF;
+                txtResult += string.Format("Clock drift is {0:#,0.000} ms", offset) + sCRLF;
                 txtResult += string.Format("Measurement {0:#,0} of {1:#,0}", i, repeat_count) + sCRLF;
                 txtCalibSearch.Text = txtResult;
                 txtCalibSearch.Refresh();
@@ -834,7 +834,7 @@ namespace R22R44_EMU
                             {
                                 sError = "Long Software Version is invalid!";
                             }
-                            SetFeatureFlags(emudata.lSWVersion);
+                            SetFeatureFlags(emuData.lSWVersion);     // the flags of the data in use: a file being merged leaves them
                             break;
 
                         case "SWversion":
@@ -1384,10 +1384,11 @@ namespace R22R44_EMU
         private void SaveEmuDataFile(string sFile)
         {
             BinaryFormatter binaryFormatter = new BinaryFormatter();
-            FileStream fileStream = new FileStream(sFile, FileMode.Create);
+            FileStream fileStream = null;
 
             try
             {
+                fileStream = new FileStream(sFile, FileMode.Create);
                 Application.UseWaitCursor = true;
                 Application.DoEvents();
 
@@ -1397,14 +1398,14 @@ namespace R22R44_EMU
                 Application.UseWaitCursor = false;
                 lblStatus.Text = "Wrote " + emuData.RawRecordCount.ToString("#,###") + " entries to file";
             }
-            catch (SerializationException e)
+            catch (Exception e)
             {
                 Application.UseWaitCursor = false;
                 MessageBox.Show("Failed to save data: " + e.Message);
             }
             finally
             {
-                fileStream.Close();
+                fileStream?.Close();
             }
         }
 
@@ -1499,8 +1500,9 @@ namespace R22R44_EMU
                 Application.UseWaitCursor = false;
                 lblStatus.Text = "Wrote " + emuData.RawRecordCount.ToString("#,###") + " entries to '" + sFile + "'";
             }
-            catch (SerializationException e)
+            catch (Exception e)
             {
+                Application.UseWaitCursor = false;
                 MessageBox.Show("Failed to save data: " + e.Message);
             }
         }
@@ -1509,10 +1511,11 @@ namespace R22R44_EMU
         private void SaveXMLDataFile(string sFile)
         {
             System.Xml.Serialization.XmlSerializer binaryFormatter = new System.Xml.Serialization.XmlSerializer(typeof(EMUData));
-            FileStream fileStream = new FileStream(sFile, FileMode.Create);
+            FileStream fileStream = null;
 
             try
             {
+                fileStream = new FileStream(sFile, FileMode.Create);
                 Application.UseWaitCursor = true;
                 Application.DoEvents();
 
@@ -1522,13 +1525,14 @@ namespace R22R44_EMU
                 Application.UseWaitCursor = false;
                 lblStatus.Text = "Wrote " + emuData.RawRecordCount.ToString("#,###") + " entries to file";
             }
-            catch (SerializationException e)
+            catch (Exception e)
             {
+                Application.UseWaitCursor = false;
                 MessageBox.Show("Failed to save data: " + e.Message);
             }
             finally
             {
-                fileStream.Close();
+                fileStream?.Close();
             }
         }
 

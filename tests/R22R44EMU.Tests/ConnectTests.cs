@@ -1,3 +1,4 @@
+using System.Data;
 using System.Threading;
 using System.Windows.Forms;
 using R22R44_EMU;
@@ -94,6 +95,22 @@ namespace R22R44EMU.Tests
             Assert.Equal("100110000", Flags(0x01030014));
             Assert.Equal("100111111", Flags(0x01030015));
             form.Dispose();
+
+            // all aircraft types from 1.3.0.24 on: 1.3.0.100 is later, 1.3.0.9 earlier
+            try
+            {
+                foreach (var (build, types) in new[] { (100, 15), (9, 8) })
+                {
+                    Rig.Firmware[0] = (byte)build;
+                    form = Rig.Start();
+                    Assert.Equal(types, form.Get<DataTable>("dtAircraftType").Rows.Count);
+                    Rig.Stop(form);
+                }
+            }
+            finally
+            {
+                Rig.Firmware[0] = 0x18;
+            }
         }
     }
 }

@@ -201,6 +201,13 @@ namespace R22R44EMU.Tests
 
                 form.Menu("mnuReadAllData");
                 Assert.Equal(Rig.Seed, form.Data().RawLogData);
+
+                // a file that is not EMU data clones nothing, not the data loaded before it either
+                File.WriteAllText(file, "not EMU data");
+                emu.WriteProcessor(MD46Register.LogControl, (byte)0x01);
+                form.Show("tabFactory");
+                Assert.Equal("Load EMU Data File|Unable to Load File|Error Loading File!|", Rig.Answer(DialogResult.OK, () => form.Press("btnCloneEMU")));
+                Assert.Equal(0u, BitConverter.ToUInt32(emu.ReadProcessor(MD46Register.LogEntryCount, 4), 0));
             }
             finally
             {
@@ -270,6 +277,7 @@ namespace R22R44EMU.Tests
         [Fact]
         public void ReadSensorValuesShowsTheValuesAndAppendsARecord()
         {
+            Action restore = Rig.Keep();
             Form1 form = Rig.StartFactory();
             try
             {
@@ -288,10 +296,23 @@ namespace R22R44EMU.Tests
                 form.Call("DisconnectEMU");
                 form.Press("btnReadSensorValues");
                 Assert.Equal("N / A", form.Text("txtConvValues"));
+
+                // 1.3.0.15 records the governor voltage (13.5 V in the newest log record) in thousandths
+                Rig.Firmware[0] = 0x0f;
+                byte[] last = Rig.Record(Rig.T0.AddHours(3), 70f, 500f, 200f, 100f, 400f);
+                BitConverter.GetBytes((ushort)(13.5 * 64)).CopyTo(last, 36);
+                USBDevice emu = Rig.Device();
+                emu.WriteProcessor(0x5100, 48, last);
+                emu.CloseDevice();
+                form.Call("ConnectEMU");
+                form.Press("btnReadSensorValues");
+                Assert.Equal((short)13500, ((object[])form.Call("GetRawItemArray", before + 1))[15]);
             }
             finally
             {
+                Rig.Firmware[0] = 0x18;
                 Rig.Stop(form);
+                restore();
             }
         }
 

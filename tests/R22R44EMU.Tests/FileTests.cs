@@ -58,6 +58,14 @@ namespace R22R44EMU.Tests
                     Assert.Equal(2, form.Get<Panel>("pnlFlights").Controls.Count);
                 }
                 Assert.Equal(read.RawLogData.Take(read.RawRecordCount * 48), Load(files[0]).RawLogData);
+
+                // into a folder that is not there: the failed save is reported (no caption) and the wait cursor is off
+                foreach (string ext in new[] { ".emu", ".xlsx", ".xml" })
+                {
+                    string missing = Path.Combine(Path.GetTempPath(), "emu-" + Guid.NewGuid().ToString("N"), "data" + ext);
+                    Assert.Equal("|", Rig.Answer(DialogResult.OK, () => form.Call("_SaveDataFile", missing)));
+                    Assert.False(Application.UseWaitCursor);
+                }
             }
             finally
             {
@@ -78,6 +86,11 @@ namespace R22R44EMU.Tests
                 foreach (string file in files)
                     File.Delete(file);
             }
+
+            // named at start once it is gone: reported, and the program goes on
+            string captions = Rig.Answer(DialogResult.OK, () => form = Rig.Start(files[0]));
+            Rig.Stop(form);
+            Assert.Equal("Load File Warning|", captions);
         }
 
         static Form1.EMUData Load(string file)
@@ -153,12 +166,21 @@ namespace R22R44EMU.Tests
 
                 Assert.Equal("Merge EMU Data File|Merge Error|", ThroughMenu(form, "MnuMergeFileData", other));
                 Assert.Equal(Rig.Seed, form.Data().RawLogData);
+
+                // a file that is not EMU data is refused
+                foreach (string bad in new[] { other, Path.ChangeExtension(other, ".xml") })
+                {
+                    File.WriteAllText(bad, "not EMU data");
+                    Assert.Equal("Unable to Load File|", Rig.Answer(DialogResult.OK, () => form.Call("MergeDataFile", bad)));
+                    Assert.Equal(Rig.Seed, form.Data().RawLogData);
+                }
             }
             finally
             {
                 Rig.Stop(form);
                 File.Delete(same);
                 File.Delete(other);
+                File.Delete(Path.ChangeExtension(other, ".xml"));
             }
         }
     }

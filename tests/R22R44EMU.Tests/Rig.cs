@@ -70,6 +70,9 @@ namespace R22R44EMU.Tests
             return d;
         }
 
+        // The EMU stand-in's software version register: build, 0, minor, major
+        public static byte[] Firmware => (byte[])typeof(UsbDevice).Assembly.GetType("LibUsbDotNet.EmuStandIn").GetField("version", Any).GetValue(null);
+
         public static void WriteIdentifier(string id)
         {
             USBDevice d = Device();

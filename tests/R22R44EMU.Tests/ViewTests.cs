@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
@@ -33,6 +34,21 @@ namespace R22R44EMU.Tests
             return pages;
         }
 
+        // The printed summary page down to its last reset line (below it the time of printing)
+        static byte[] SummaryTop(Form1 form)
+        {
+            form.Set("cur_page", 1);
+            using (Bitmap page = new Bitmap(850, 1100))
+            using (Graphics g = Graphics.FromImage(page))
+            using (MemoryStream png = new MemoryStream())
+            {
+                form.PrintPage_Handler(null, new PrintPageEventArgs(g, new Rectangle(50, 50, 750, 1000), new Rectangle(0, 0, 850, 1100), new PageSettings()));
+                using (Bitmap top = page.Clone(new Rectangle(0, 0, 850, 250), page.PixelFormat))
+                    top.Save(png, ImageFormat.Png);
+                return png.ToArray();
+            }
+        }
+
         [Fact]
         public void PrintsTheSummaryAloneOrThreePagesWithAFlightSelected()
         {
@@ -42,6 +58,16 @@ namespace R22R44EMU.Tests
                 TabControl tabs = form.Get<TabControl>("tabControl1");
                 tabs.SelectedIndex = 1;
                 Assert.Equal(1, PrintedPages(form));
+
+                // a reset at 20:00 prints otherwise than one at 08:00
+                Form1.EMUData data = form.Data();
+                data.LastMechanicReset = Rig.T0;
+                form.Set("emuData", data);
+                byte[] morning = SummaryTop(form);
+                data.LastMechanicReset = Rig.T0.AddHours(12);
+                form.Set("emuData", data);
+                Assert.NotEqual(morning, SummaryTop(form));
+
                 tabs.SelectedIndex = 3;
                 Application.DoEvents();
                 Assert.Equal(3, PrintedPages(form));

@@ -437,7 +437,7 @@ namespace R22R44_EMU
                 entry.SysVolts = (UInt16)(flValue * 64);
                 entry.GovEnable = 0;
             }
-            else
+            else if (!bFF_GovVolts)     // the governor values share these bytes
             {
                 entry.SysVolts = 0;
                 entry.GovEnable = 0;
@@ -472,6 +472,11 @@ namespace R22R44_EMU
             Boolean bResult = false;
             string fileExtension = Path.GetExtension(sFile);
 
+            if (!File.Exists(sFile))    // a file named on the command line
+            {
+                MessageBox.Show("File '" + sFile + "' NOT found.", "Load File Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return false;
+            }
             if (bTechSupport)
             {
                 switch (fileExtension.ToLower())
@@ -537,6 +542,8 @@ namespace R22R44_EMU
             {
                 System.Console.WriteLine("Failed to deserialize. Reason: " + e.Message);
                 MessageBox.Show("Unable to Load / Merge incompatible file.", "Unable to Load File", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                Application.UseWaitCursor = false;
+                return false;
             }
             finally
             {
@@ -592,10 +599,12 @@ namespace R22R44_EMU
                 Application.UseWaitCursor = false;
                 lblStatus.Text = "Read " + emudata.RawRecordCount.ToString("#,###") + " entries from file";
             }
-            catch (SerializationException e)
+            catch (InvalidOperationException e)
             {
                 System.Console.WriteLine("Failed to deserialize. Reason: " + e.Message);
-                throw;
+                Application.UseWaitCursor = false;
+                MessageBox.Show("Unable to Load / Merge incompatible file.", "Unable to Load File", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
             }
             finally
             {

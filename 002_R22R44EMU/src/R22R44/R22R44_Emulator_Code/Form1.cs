@@ -652,6 +652,10 @@ namespace R22R44_EMU
                 plotExcEGTs.Series["EGT6"].XValueMember = "TimeStamp";
                 plotExcEGTs.Series["EGT6"].YValueMembers = "EGT6 Smooth";
 
+                MSChartExtension.Unzoom(plotExcEngine);
+                MSChartExtension.Unzoom(plotExcTemps);
+                MSChartExtension.Unzoom(plotExcPressure);
+                MSChartExtension.Unzoom(plotExcEGTs);
                 MSChartExtension.Unzoom(plotEngine);
                 MSChartExtension.Unzoom(plotTemps);
                 MSChartExtension.Unzoom(plotPressure);

@@ -105,18 +105,18 @@ namespace R22R44_EMU
 
 
 			int mid = (int)((g.VisibleClipBounds.Width) / 2);
-			SolidBrush blackBrush = new SolidBrush(Color.Black);
+			using SolidBrush blackBrush = new SolidBrush(Color.Black);
 
             string sArial = "Arial";
-            Font normFont = new Font(sArial, 10);
-			Font normBoldFont = new Font(sArial, 10, FontStyle.Bold);
-			Font mediumFont = new Font(sArial, 12);
-			Font mediumBoldFont = new Font(sArial, 12, FontStyle.Bold);
-			Font largeBoldFont = new Font(sArial, 16, FontStyle.Bold);
+            using Font normFont = new Font(sArial, 10);
+			using Font normBoldFont = new Font(sArial, 10, FontStyle.Bold);
+			using Font mediumFont = new Font(sArial, 12);
+			using Font mediumBoldFont = new Font(sArial, 12, FontStyle.Bold);
+			using Font largeBoldFont = new Font(sArial, 16, FontStyle.Bold);
 
-			StringFormat format1 = new StringFormat();
+			using StringFormat format1 = new StringFormat();
 			format1.Alignment = StringAlignment.Far;
-			StringFormat format2 = new StringFormat();
+			using StringFormat format2 = new StringFormat();
 			format2.Alignment = StringAlignment.Center;
 
 
@@ -165,7 +165,7 @@ namespace R22R44_EMU
 				str += "Earliest Log Entry: " + emuData.FirstTimestamp.ToString(sDTFormat) + "\n";
 				str += "Latest Log Entry: " + emuData.LastTimestamp.ToString(sDTFormat) + "\n";
 				str += "Log entry count: " + emuData.RecordCount.ToString("N0") + "\n";
-				str += "Last Reset Date (DD - MM - YYYY): " + emuData.LastMechanicReset.ToString("dd - MM - yyyy hh: mm: ss") + " GMT\n";
+				str += "Last Reset Date (DD - MM - YYYY): " + emuData.LastMechanicReset.ToString("dd - MM - yyyy HH: mm: ss") + " GMT\n";
 				g.DrawString(str, mediumFont, blackBrush, (float)(margin), (float)(vPos));
 				vPos += 120;
 
@@ -338,9 +338,10 @@ namespace R22R44_EMU
 			else
 				bitmap = new Bitmap(166, 79);
 			g.DrawImage(bitmap, new Rectangle(x9, Math.Abs((int)g.VisibleClipBounds.Height - 40), 83, 40));
+			bitmap.Dispose();
 
 			str = "Page " + cur_page.ToString();
-			if (tabControl1.SelectedIndex == 2 || tabControl1.SelectedIndex == 3)
+			if (bEngine || bExceedEngine)
 				str += " of 3";
 			else
 				str += " of 1";
@@ -402,6 +403,7 @@ namespace R22R44_EMU
 			newDimensions = new Rectangle(margin, vPos, newHeight, newWidth);
 
 			g.DrawImage(pp, newDimensions);
+			pp.Dispose();
 			vPos += newWidth;
 
 			return vPos;

@@ -205,6 +205,8 @@ namespace R22R44_EMU
                         }
 
                     }
+                    else
+                        iCount++;   // kept in the flight's contiguous range of records
 
                 }
             }
@@ -229,6 +231,7 @@ namespace R22R44_EMU
             lblRawDate.Text = "Current: " + DateTime.UtcNow.ToString(sDTFormat) + " UTC";
 
             Size = new Size(this.Width + 8, this.Height + 8);
+            Size = new Size(this.Width - 8, this.Height - 8);
 
             tblRawData.RowCount = emuData.RawRecordCount;
         }
@@ -819,7 +822,7 @@ namespace R22R44_EMU
         #endregion
         private void LimitAircraftTypes()
         {
-            if (GetSWVersion().CompareTo("1.3.0.24") < 0)
+            if (GetLongSWVersion() < 0x01030018)   // 1.3.0.24
             {
                 // only show aircraft types R1, R2, R3, R5
                 for (int i = dtAircraftType.Rows.Count - 1; i >= 0; i--)

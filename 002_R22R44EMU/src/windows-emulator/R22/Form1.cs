@@ -351,7 +351,7 @@ namespace R22R44_EMU
                         Array.Copy(bChunk, i, ret, i2, RECORD_SIZE);
                         if (isRange)
                         {
-                            currHi = (uint)((((bChunk[i + 5] << 8) | bChunk[i + 4]) << 8) | (bChunk[i + 3] << 8) | bChunk[i + 2]);
+                            currHi = (uint)((((((bChunk[i + 5] << 8) | bChunk[i + 4]) << 8) | bChunk[i + 3]) << 8) | bChunk[i + 2]);
                             currLo = (uint)((bChunk[i + 1] << 8) | bChunk[i]);
                             if ((lastHi == currHi) && (lastLo == currLo))
                             {
