@@ -42,9 +42,9 @@ namespace R22R44_EMU
         private bool bFF_SysVolts, bFF_GovVolts, bFF_GovEnable, bFF_GovSwitch, bFF_MultiRead;
         private bool bFF_ValidValueFlags, bFF_GetPreciseTime, bFF_SetPreciseTime, bFF_CalRTC;
 
-        private object[] GetRawItem_Data;
-        private DateTime GTemu;
-        private ConvSensor_t Gcs;
+        private object[] cachedRawItems;
+        private DateTime lastSensorTime;
+        private ConvSensor_t lastSensorValues;
         private TabPage tmpFHEGTTabPage, tmpExcEGTTabPage;
 
         private void Form1_Load(object sender, EventArgs e)
@@ -126,7 +126,7 @@ namespace R22R44_EMU
             MakeDataGridViewDoubleBuffered(tblExceed);
             MakeDataGridViewDoubleBuffered(tblSensorData);
 
-            SetTermperatureScale();
+            SetTemperatureScale();
         }
 
         private void Form1_Shown(object sender, EventArgs e)
@@ -445,7 +445,7 @@ namespace R22R44_EMU
                 grpRTCCallibration.Visible = true;
                 tmrFactory.Enabled = true;
                 byte[] tcr = GetTCR();
-                int CIR_EEPROM = (int)tcr[1];                //this is an unsigned value
+                int CIR_EEPROM = tcr[1];                //this is an unsigned value
                 int TCR_EEPROM = ((sbyte)tcr[0]);
 
                 this.txtNewCIR.Text = CIR_EEPROM.ToString();
@@ -553,10 +553,10 @@ namespace R22R44_EMU
             {
                 tcr = GetTCR();
                 byte cic = tcr[3];
-                progressBar1.Value = (int)cic;
+                progressBar1.Value = cic;
                 lblStatus.Text = sProgress + " CIC: " + cic.ToString();
                 Application.DoEvents();
-            } while ((int)tcr[3] > 1);
+            } while (tcr[3] > 1);
             progressBar1.Value = 1;
             lblStatus.Text = "Waiting for seconds to tick over...";
             //we should be almost synchronized.  Just a short delay to get the ms approximately the same
@@ -612,7 +612,7 @@ namespace R22R44_EMU
             int x, y;
             byte[] tcr = GetTCR();
             double newCIR, newTCR, newRatio;
-            newCIR = (int)tcr[1];   //unsigned value
+            newCIR = tcr[1];   //unsigned value
             newTCR = (sbyte)tcr[0]; //signed value
             newRatio = RTC_CompFactor(newCIR, newTCR);
             milliseconds = 0;
@@ -741,7 +741,7 @@ namespace R22R44_EMU
                 lblStatus.Text = "Invalid value for new TCR!";
                 return;
             }
-            uint newTCR_CIR = ((uint)((byte)(newCIR) & 0xFF)) << 8 | ((uint)((byte)(newTCR) & 0xFF));
+            uint newTCR_CIR = ((uint)(newCIR & 0xFF)) << 8 | ((uint)((byte)(newTCR) & 0xFF));
             SetTCR(newTCR_CIR);
             if (HighResolutionDateTime.IsAvailable)
                 dtEMU = HighResolutionDateTime.UtcNow;
@@ -846,7 +846,7 @@ namespace R22R44_EMU
         private void ClearAllEMUData()
         {
             emuData = NewEMUData();
-            GetRawItem_prev_rec = -1;
+            cachedRawItemRecord = -1;
             ResetFlightHistory();
             ResetExceedanceHistory();
         }
@@ -895,7 +895,7 @@ namespace R22R44_EMU
             return Data2TimeStamp(record);
         }
 
-        private byte[] StructureToByteArray(MyEntry entry)
+        private byte[] StructureToByteArray(LogRecord entry)
         {
             byte[] data = new byte[RECORD_SIZE];
             IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(RECORD_SIZE);

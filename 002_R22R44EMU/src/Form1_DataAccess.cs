@@ -478,14 +478,14 @@ namespace R22R44_EMU
 
         private static byte GetExceedanceFlags()
         {
-            var temp = registerAPI.GetExceedances();
-            var testMem = registerAPI.GetExceedances();
-            if (testMem == 0x10)
+            registerAPI.GetExceedances();
+            var flags = registerAPI.GetExceedances();
+            if (flags == 0x10)
             {
-                testMem = 0;
+                flags = 0;
             }
 
-            return testMem;
+            return flags;
         }
         #endregion
 
@@ -605,55 +605,55 @@ namespace R22R44_EMU
                 switch ((Column_IDs)e.ColumnIndex)
                 {
                 case Column_IDs.CHT:
-                    if ((validFlags & 4) != 0) break;
+                    if ((validFlags & (int)eValidValue.CHTvalid) != 0) break;
                     e.Value = "Inv";
                     break;
                 case Column_IDs.OT:
-                    if ((validFlags & 8) != 0) break;
+                    if ((validFlags & (int)eValidValue.OTvalid) != 0) break;
                     e.Value = "Inv";
                     break;
                 case Column_IDs.OutsideAirTemp:
-                    if ((validFlags & 16) != 0) break;
+                    if ((validFlags & (int)eValidValue.OATvalid) != 0) break;
                     e.Value = "Inv";
                     break;
                 case Column_IDs.AmbientAirTemp:
-                    if ((validFlags & 32) != 0) break;
+                    if ((validFlags & (int)eValidValue.AmbientTempValid) != 0) break;
                     e.Value = "Inv";
                     break;
                 case Column_IDs.ManifoldPressure:
-                    if ((validFlags & 64) != 0) break;
+                    if ((validFlags & (int)eValidValue.ManifoldPressureValid) != 0) break;
                     e.Value = "Inv";
                     break;
                 case Column_IDs.AmbientPressure:
-                    if ((validFlags & 128) != 0) break;
+                    if ((validFlags & (int)eValidValue.AmbientPressureValid) != 0) break;
                     e.Value = "Inv";
                     break;
                 case Column_IDs.EGT1:
-                    if ((validFlags & 256) != 0) break;
+                    if ((validFlags & (int)eValidValue.EGTvalid_0) != 0) break;
                     e.Value = "Inv";
                     break;
                 case Column_IDs.EGT2:
-                    if ((validFlags & 512) != 0) break;
+                    if ((validFlags & (int)eValidValue.EGTvalid_1) != 0) break;
                     e.Value = "Inv";
                     break;
                 case Column_IDs.EGT3:
-                    if ((validFlags & 1024) != 0) break;
+                    if ((validFlags & (int)eValidValue.EGTvalid_2) != 0) break;
                     e.Value = "Inv";
                     break;
                 case Column_IDs.EGT4:
-                    if ((validFlags & 2048) != 0) break;
+                    if ((validFlags & (int)eValidValue.EGTvalid_3) != 0) break;
                     e.Value = "Inv";
                     break;
                 case Column_IDs.EGT5:
-                    if ((validFlags & 4096) != 0) break;
+                    if ((validFlags & (int)eValidValue.EGTvalid_4) != 0) break;
                     e.Value = "Inv";
                     break;
                 case Column_IDs.EGT6:
-                    if ((validFlags & 8192) != 0) break;
+                    if ((validFlags & (int)eValidValue.EGTvalid_5) != 0) break;
                     e.Value = "Inv";
                     break;
                 case Column_IDs.Volts:
-                    if ((validFlags & 16384) != 0) break;
+                    if ((validFlags & (int)eValidValue.VoltValid) != 0) break;
                     e.Value = "Inv";
                     break;
                 default:
@@ -676,12 +676,12 @@ namespace R22R44_EMU
             if (emuData.RawLogData == null) return null;
             if (emuData.RawRecordCount <= 0 || rec > emuData.RawRecordCount) return null;
 
-            if (rec != GetRawItem_prev_rec)
+            if (rec != cachedRawItemRecord)
             {
-                GetRawItem_Data = GetRawItemArray(rec);
-                GetRawItem_prev_rec = rec;
+                cachedRawItems = GetRawItemArray(rec);
+                cachedRawItemRecord = rec;
             }
-            object item = (object)(GetRawItem_Data[(int)column]);
+            object item = cachedRawItems[(int)column];
 
             if (item != null)
             {
@@ -709,22 +709,22 @@ namespace R22R44_EMU
             var record = new byte[RECORD_SIZE];
             Buffer.BlockCopy(emuData.RawLogData, rec * RECORD_SIZE, record, 0, RECORD_SIZE);
 
-            var re = new ELREVANLogEntry(record, emuData.lSWVersion);
+            var re = new EMULogEntry(record, emuData.lSWVersion);
 
-            uint Ticks = record[5];
-            Ticks <<= 8;
-            Ticks |= record[4];
-            Ticks <<= 8;
-            Ticks |= record[3];
-            Ticks <<= 8;
-            Ticks |= record[2];
+            uint seconds = record[5];
+            seconds <<= 8;
+            seconds |= record[4];
+            seconds <<= 8;
+            seconds |= record[3];
+            seconds <<= 8;
+            seconds |= record[2];
 
             uint mSeconds = record[1];
             mSeconds <<= 8;
             mSeconds |= record[0];
 
             var aTime = EPOCH;
-            aTime = aTime.AddSeconds(Ticks);
+            aTime = aTime.AddSeconds(seconds);
             aTime = aTime.AddMilliseconds(mSeconds);
 
             result[0] = aTime;
@@ -749,7 +749,7 @@ namespace R22R44_EMU
             }
             else if (bFF_SysVolts)
             {
-                result[15] = (float)(re.Voltage / 64F);
+                result[15] = re.Voltage / 64F;
             }
             else
             {

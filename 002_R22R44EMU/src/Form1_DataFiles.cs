@@ -290,7 +290,7 @@ namespace R22R44_EMU
                     }
                     else
                     {
-                        MyEntry record = new MyEntry();
+                        LogRecord record = new LogRecord();
                         DateTime.TryParseExact(sSplit[0].Trim(), sDTmFormat, new System.Globalization.CultureInfo("en-US"), System.Globalization.DateTimeStyles.None, out dt);
                         if (dt == DateTime.MinValue)
                         {
@@ -753,7 +753,7 @@ namespace R22R44_EMU
 
         private void SaveXMLDataFile(string sFile)
         {
-            System.Xml.Serialization.XmlSerializer binaryFormatter = new System.Xml.Serialization.XmlSerializer(typeof(EMUData));
+            System.Xml.Serialization.XmlSerializer xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(EMUData));
             FileStream fileStream = null;
 
             try
@@ -762,7 +762,7 @@ namespace R22R44_EMU
                 Application.UseWaitCursor = true;
                 Application.DoEvents();
 
-                binaryFormatter.Serialize(fileStream, emuData);
+                xmlSerializer.Serialize(fileStream, emuData);
                 bSavedToFile = true;
 
                 Application.UseWaitCursor = false;
@@ -782,7 +782,6 @@ namespace R22R44_EMU
         private void SaveTextDataFile(string sFile)
         {
             StreamWriter sw = null;
-            var sb = new StringBuilder();
             List<string> exceedList;
             string sData;
             List<string> sList = new List<string>();
@@ -881,8 +880,8 @@ namespace R22R44_EMU
 
         private void MnuReadRecentData_Click(object sender, EventArgs e)
         {
-            DateTime dtfrom;
-            DateTime dtto;
+            DateTime dtStop;
+            DateTime dtStart;
             bDataFromFile = false;
             if (usbdevice == null)
             {
@@ -891,18 +890,18 @@ namespace R22R44_EMU
             }
             frmReadDateRange DateRange = new frmReadDateRange();
 
-            dtfrom = emuData.LastTimestamp;
-            if (emuData.LastTimestamp > dtfrom)
+            dtStop = emuData.LastTimestamp;
+            if (emuData.LastTimestamp > dtStop)
             {
-                dtfrom = emuData.LastTimestamp;
+                dtStop = emuData.LastTimestamp;
             }
-            dtto = dtfrom.AddDays(-7);
-            if (emuData.FirstTimestamp > dtto)
+            dtStart = dtStop.AddDays(-7);
+            if (emuData.FirstTimestamp > dtStart)
             {
-                dtto = emuData.FirstTimestamp;
+                dtStart = emuData.FirstTimestamp;
             }
-            DateRange.dtStart = dtto;
-            DateRange.dtStop = dtfrom;
+            DateRange.dtStart = dtStart;
+            DateRange.dtStop = dtStop;
 
             if (DateRange.ShowDialog() != DialogResult.OK)
             {
@@ -912,11 +911,11 @@ namespace R22R44_EMU
             ClearPreviousLogData();
             this.tabConnection.Focus();
 
-            dtto = DateRange.dtStart;
-            dtfrom = DateRange.dtStop;
+            dtStart = DateRange.dtStart;
+            dtStop = DateRange.dtStop;
             DateRange.Dispose();
             bDataFromFile = false;
-            ReadEMURawData( dtto, dtfrom, true );
+            ReadEMURawData( dtStart, dtStop, true );
             NewDataPostProcess();
             tabControl1.SelectedIndex = 3;
         }
@@ -959,10 +958,10 @@ namespace R22R44_EMU
                 }
                 else
                 {
-                    dr = registerAPI.ReadLogData(48);
+                    dr = registerAPI.ReadLogData(RECORD_SIZE);
                 }
-                int i = dr.Length / 48;
-                if ((i * 48) == dr.Length)
+                int i = dr.Length / RECORD_SIZE;
+                if ((i * RECORD_SIZE) == dr.Length)
                 {
                     total_records += i;
                 }
@@ -972,8 +971,8 @@ namespace R22R44_EMU
 
             float t = (float)st.ElapsedTicks / (float)Stopwatch.Frequency;
 
-            float f = (float)total_records / t;
-            double dd = (f > 0) ? ((float)ui / f) : 0f;
+            float f = total_records / t;
+            double dd = (f > 0) ? (ui / f) : 0f;
             // convert time to human readable
             var timeSpan = TimeSpan.FromSeconds(dd);
 

@@ -93,8 +93,8 @@ namespace R22R44_EMU
                 {
                     if (progressBar1 != null)
                     {
-                        float timeSpent = ((float)stopwatch.ElapsedMilliseconds / 1000.0f);
-                        float perSecond = (float)(x / timeSpent);
+                        float timeSpent = (stopwatch.ElapsedMilliseconds / 1000.0f);
+                        float perSecond = x / timeSpent;
                         var timeRemaining = TimeSpan.FromSeconds(Math.Ceiling((recordCount - x) / perSecond)).ToString(@"hh\:mm\:ss");
                         this.progressBar1.Value = (int)(x / (float)recordCount * 100.0);
                         this.lblStatus.Text = "Wrote record " + x.ToString("#,###") + ", Time Remaining: " + timeRemaining;
@@ -211,7 +211,7 @@ namespace R22R44_EMU
             // Find limits
             DataRow[] drLimits = dtAircraftType.Select("Code = '" + acTypeCode.ToString().Replace("'", "''") + "'");
             float rotorLimit, engineLimit, chtLimit, oilLimit;
-            float engineHoursLimit = 0;
+            float egtLimit = 0;
             if (drLimits.Length > 0)
             {
                 rotorLimit = (float)drLimits[0]["Rotor Freq Trigger"];
@@ -226,15 +226,15 @@ namespace R22R44_EMU
             }
             // Send Overspeed Parameters
             Byte[] bLimit = BitConverter.GetBytes(rotorLimit);
-            usbdevice.WriteProcessor((ushort)0x3000, bLimit.Length, bLimit);
+            usbdevice.WriteProcessor(MD46Register.LimitRotorRPM, bLimit.Length, bLimit);
             bLimit = BitConverter.GetBytes(engineLimit);
-            usbdevice.WriteProcessor((ushort)0x3004, bLimit.Length, bLimit);
+            usbdevice.WriteProcessor(MD46Register.LimitEngineRPM, bLimit.Length, bLimit);
             bLimit = BitConverter.GetBytes(chtLimit);
-            usbdevice.WriteProcessor((ushort)0x3008, bLimit.Length, bLimit);
+            usbdevice.WriteProcessor(MD46Register.LimitCHT, bLimit.Length, bLimit);
             bLimit = BitConverter.GetBytes(oilLimit);
-            usbdevice.WriteProcessor((ushort)0x300C, bLimit.Length, bLimit);
-            bLimit = BitConverter.GetBytes(engineHoursLimit);
-            usbdevice.WriteProcessor((ushort)0x3010, bLimit.Length, bLimit);
+            usbdevice.WriteProcessor(MD46Register.LimitOT, bLimit.Length, bLimit);
+            bLimit = BitConverter.GetBytes(egtLimit);
+            usbdevice.WriteProcessor(MD46Register.LimitEGT, bLimit.Length, bLimit);
             Thread.Sleep(500);
         }
 
@@ -307,8 +307,8 @@ namespace R22R44_EMU
             {
                 return;
             }
-            ReadSensorValues(out GTemu, out Gcs);
-            StoreSensorValues(GTemu, Gcs);
+            ReadSensorValues(out lastSensorTime, out lastSensorValues);
+            StoreSensorValues(lastSensorTime, lastSensorValues);
         }
 
         private void tmrShowSensors_Tick(object sender, EventArgs e)
@@ -319,7 +319,7 @@ namespace R22R44_EMU
                 tblSensorData.FirstDisplayedScrollingRowIndex = tblSensorData.RowCount - 1;
                 mnuSaveData.Enabled = true;
             }
-            PrintSensorValues(GTemu, Gcs);
+            PrintSensorValues(lastSensorTime, lastSensorValues);
         }
 
         private void ShowSensorValues(DateTime Temu, ConvSensor_t cs)
@@ -391,7 +391,7 @@ namespace R22R44_EMU
             int index = emuData.RawRecordCount + 1;
             Array.Resize(ref emuData.RawLogData, (index) * RECORD_SIZE);
             float flValue;
-            MyEntry entry = new MyEntry();
+            LogRecord entry = new LogRecord();
 
             TimeSpan deltaTime = Temu.Subtract(EPOCH);
             entry.Seconds = (UInt32)(deltaTime.TotalSeconds);

@@ -27,33 +27,33 @@ namespace R22R44_EMU
             DataTable dt;
             int i;
             uint irc = 0;
-            float ToGov, ToRotor, ToE;
-            char type = (char)emuData.AircraftTypeCode;
+            float ToGov, ToRotor, ToEngine;
+            char type = emuData.AircraftTypeCode;
 
             dt=CreateLogDataTable();
 
             if (type >= 'A' && type <= 'D')
             {
                 ToRotor = 1.3784461f;
-                ToE = 0.18102698f;
+                ToEngine = 0.18102698f;
                 ToGov = -2.0f;
             }
             else if (type >= 'E' && type <= 'L')
             {
                 ToRotor = 1.3784461f;
-                ToE = 1.1764706f;
+                ToEngine = 1.1764706f;
                 ToGov = -1.0f;
             }
             else if (type >= 'M' && type <= 'O')
             {
                 ToRotor = 1.4477212f;
-                ToE = 0.17320427f;
+                ToEngine = 0.17320427f;
                 ToGov = -1.0f;
             }
             else if (type >= 'P' && type <= 'Z')
             {
                 ToRotor = 1.4477212f;
-                ToE = 1.1258278f;
+                ToEngine = 1.1258278f;
                 ToGov = -1.0f;
             }
             else if (type == 0)
@@ -92,7 +92,7 @@ namespace R22R44_EMU
                 if (mnuShowSmooth.Checked)
                 {
                     ComputeSmoothAndScale(dt, "Rotor Hz", "Rotor Smooth", 4, 1f / 1f, ToRotor);
-                    ComputeSmoothAndScale(dt, "Engine Hz", "Engine Smooth", 7, 1f / 1f, ToE);
+                    ComputeSmoothAndScale(dt, "Engine Hz", "Engine Smooth", 7, 1f / 1f, ToEngine);
                     if (bFF_GovVolts)
                         ComputeSmoothAndScale(dt, "Governor", "Governor", 7, 1f / 1f, ToGov);
                     ComputeSmoothAndScale(dt, "CHT", "CHT Smooth", 50, 1f / 1f, CUtoF, CUtoFo);
@@ -114,7 +114,7 @@ namespace R22R44_EMU
                 else
                 {
                     ComputeSmoothAndScale(dt, "Rotor Hz", "Rotor Smooth", 1, 1f / 1f, ToRotor);
-                    ComputeSmoothAndScale(dt, "Engine Hz", "Engine Smooth", 1, 1f / 1f, ToE);
+                    ComputeSmoothAndScale(dt, "Engine Hz", "Engine Smooth", 1, 1f / 1f, ToEngine);
                     if (bFF_GovVolts)
                         ComputeSmoothAndScale(dt, "Governor", "Governor", 1, 1f / 1f, ToGov);
                     ComputeSmoothAndScale(dt, "CHT", "CHT Smooth", 1, 1f / 1f, CUtoF, CUtoFo);
@@ -281,7 +281,7 @@ namespace R22R44_EMU
             (emuData.RawLogData,emuData.RawRecordCount) = GetLogRange(dtStart, dtStop, 0, bRange, true);
         }
 
-        private (byte[] bRawData, int rcnt) GetLogRange(DateTime start, DateTime stop, uint increment, bool isRange, bool bPrograss)
+        private (byte[] bRawData, int rcnt) GetLogRange(DateTime start, DateTime stop, uint increment, bool isRange, bool bProgress)
         {
             byte[] ret;
             int rcnt = 0;
@@ -364,7 +364,7 @@ namespace R22R44_EMU
                         rcnt++; i2 += RECORD_SIZE;
                     }
 
-                    if ((bPrograss) && (nTotalRecords > 0) && ((bFF_MultiRead == true) || ((rcnt & 0x1F) == 0))) //every 32 reads update the status
+                    if ((bProgress) && (nTotalRecords > 0) && ((bFF_MultiRead == true) || ((rcnt & 0x1F) == 0))) //every 32 reads update the status
                     {
                         if (progressBar1 != null)
                         {
@@ -374,8 +374,8 @@ namespace R22R44_EMU
                             if (rcnt == 0)
                                 fRPS = 1f;
                             else
-                                fRPS = (float)rcnt / fTime;
-                            sTime = TimeSpan.FromSeconds(Math.Ceiling(((float)(nTotalRecords - rcnt) / fRPS))).ToString(@"hh\:mm\:ss");
+                                fRPS = rcnt / fTime;
+                            sTime = TimeSpan.FromSeconds(Math.Ceiling(((nTotalRecords - rcnt) / fRPS))).ToString(@"hh\:mm\:ss");
                             progressBar1.Value = (int)((float)rcnt / (float)nTotalRecords * 100);
                             lblStatus.Text = "Read record " + rcnt.ToString("#,###") + ", Time Remaining: " + sTime;
                         }
@@ -399,7 +399,7 @@ namespace R22R44_EMU
                 bSavedToFile = true;
             }
 
-            if (bPrograss)
+            if (bProgress)
             {
                 progressBar1.Value = 0;
                 lblStatus.Text = "Read " + rcnt.ToString("#,###") + " records from EMU";
@@ -490,7 +490,7 @@ namespace R22R44_EMU
         {
             ResetFlightHistory();       // the labels and graphs are built anew from the data
             ResetExceedanceHistory();
-            GetRawItem_prev_rec = -1;
+            cachedRawItemRecord = -1;
             if (emuData.RawRecordCount > 0)
             {
                 CreateDataGrid(tblRawData);

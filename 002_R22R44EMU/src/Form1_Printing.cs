@@ -126,12 +126,12 @@ namespace R22R44_EMU
 
 			if (tabControl1.SelectedIndex == 2 && plotExcEngine.Visible)
 			{
-				bEngine = true;
+				bExceedEngine = true;
 				sActiveFlightTime = GetActiveFlightLabel(this.pnlExceedances);
 			}
 			if (tabControl1.SelectedIndex == 3 && plotEngine.Visible)
 			{
-				bExceedEngine = true;
+				bEngine = true;
                 sActiveFlightTime = GetActiveFlightLabel(this.pnlFlights);
             }
 
@@ -161,12 +161,12 @@ namespace R22R44_EMU
 				g.DrawString("Summary Page", largeBoldFont, blackBrush, margin, vPos);
 				vPos += 40;
 
-				str = "Total Recorded Hours:" + ((float)emuData.RecordHours / 3600f).ToString("N3") + "\n";
+				str = "Total Recorded Hours:" + (emuData.RecordHours / 3600f).ToString("N3") + "\n";
 				str += "Earliest Log Entry: " + emuData.FirstTimestamp.ToString(sDTFormat) + "\n";
 				str += "Latest Log Entry: " + emuData.LastTimestamp.ToString(sDTFormat) + "\n";
 				str += "Log entry count: " + emuData.RecordCount.ToString("N0") + "\n";
 				str += "Last Reset Date (DD - MM - YYYY): " + emuData.LastMechanicReset.ToString("dd - MM - yyyy HH: mm: ss") + " GMT\n";
-				g.DrawString(str, mediumFont, blackBrush, (float)(margin), (float)(vPos));
+				g.DrawString(str, mediumFont, blackBrush, margin, vPos);
 				vPos += 120;
 
 				//Exceedance Flags
@@ -200,7 +200,7 @@ namespace R22R44_EMU
 
 				//Event Summary
 				str = "Event Summary";
-				g.DrawString(str, mediumBoldFont, blackBrush, (float)(margin), (float)vPos);
+				g.DrawString(str, mediumBoldFont, blackBrush, margin, vPos);
 				vPos += 20;
 				str = "\nName";
 				g.DrawString(str, normBoldFont, blackBrush, x0, vPos);
@@ -226,7 +226,7 @@ namespace R22R44_EMU
 				str += "Oil Temp (°F)\n";
 				str += "Oil Temp (°C)\n";
 				str += "\n";
-				g.DrawString(str, normFont, blackBrush, x0, (float)vPos);
+				g.DrawString(str, normFont, blackBrush, x0, vPos);
 
 				str = lblRotorLimit.Text + "\n\n";
 				str += lblEngineLimit.Text + "\n\n";
@@ -244,7 +244,7 @@ namespace R22R44_EMU
 				str += lblEngineMax1Time.Text + "\n\n";
 				str += lblCHTMax1Time.Text + "\n\n";
 				str += lblOTMax1Time.Text + "\n\n";
-				g.DrawString(str, normFont, blackBrush, x4, (float)vPos);
+				g.DrawString(str, normFont, blackBrush, x4, vPos);
 
 				str = lblRotorMax2.Text + "\n\n";
 				str += lblEngineMax2.Text + "\n\n";
@@ -256,7 +256,7 @@ namespace R22R44_EMU
 				str += lblEngineMax2Time.Text + "\n\n";
 				str += lblCHTMax2Time.Text + "\n\n";
 				str += lblOTMax2Time.Text + "\n\n";
-				g.DrawString(str, normFont, blackBrush, x6, (float)vPos);
+				g.DrawString(str, normFont, blackBrush, x6, vPos);
 
 				str = lblRotorMax3.Text + "\n\n";
 				str += lblEngineMax3.Text + "\n\n";
@@ -268,7 +268,7 @@ namespace R22R44_EMU
 				str += lblEngineMax3Time.Text + "\n\n";
 				str += lblCHTMax3Time.Text + "\n\n";
 				str += lblOTMax3Time.Text + "\n\n";
-				g.DrawString(str, normFont, blackBrush, x8, (float)vPos);
+				g.DrawString(str, normFont, blackBrush, x8, vPos);
 				vPos += 250;
 
 				str = "EMU Internal ID: " + emuData.EMUInternalID + "\n";
@@ -289,7 +289,7 @@ namespace R22R44_EMU
 
 				break;
 			case 2:
-				if (bExceedEngine)
+				if (bEngine)
 				{
 					vPos = PrintSubGraph(g, margin, vPos, this.plotEngine);
 					vPos += 20;
@@ -307,7 +307,7 @@ namespace R22R44_EMU
 
 				break;
 			case 3:
-				if (bExceedEngine)
+				if (bEngine)
 				{
 					vPos = PrintSubGraph(g, margin, vPos, this.plotTemps);
 					vPos += 20;
@@ -387,24 +387,24 @@ namespace R22R44_EMU
 		{
 			int width = (int)(g.VisibleClipBounds.Width) - 2 * margin;
 
-			Bitmap pp;
+			Bitmap bitmap;
 			//must make copy to use drawToBitmap
 			Rectangle rectSourceRec = new Rectangle(0, 0, control.Width, control.Height);
 
-			pp = new Bitmap(rectSourceRec.Width, rectSourceRec.Height);
-			control.DrawToBitmap(pp, rectSourceRec);
+			bitmap = new Bitmap(rectSourceRec.Width, rectSourceRec.Height);
+			control.DrawToBitmap(bitmap, rectSourceRec);
 
-			float a = (float)width / (float)rectSourceRec.Width;
-			//so a is now the percentage, use it to expand or shrink the image
+			float scale = (float)width / rectSourceRec.Width;
+			//so scale is now the percentage, use it to expand or shrink the image
 			RectangleF newDimensions;
 
-			int newHeight = (int)(a * rectSourceRec.Width);
-			int newWidth = (int)(a * rectSourceRec.Height);
-			newDimensions = new Rectangle(margin, vPos, newHeight, newWidth);
+			int newWidth = (int)(scale * rectSourceRec.Width);
+			int newHeight = (int)(scale * rectSourceRec.Height);
+			newDimensions = new Rectangle(margin, vPos, newWidth, newHeight);
 
-			g.DrawImage(pp, newDimensions);
-			pp.Dispose();
-			vPos += newWidth;
+			g.DrawImage(bitmap, newDimensions);
+			bitmap.Dispose();
+			vPos += newHeight;
 
 			return vPos;
 
@@ -433,7 +433,7 @@ namespace R22R44_EMU
 		private void updateTemperatures()
 		{
 			Label labelToCheck = null;
-			SetTermperatureScale();
+			SetTemperatureScale();
 			// update the text
 			string activeTab = this.tabControl1.TabPages[this.tabControl1.SelectedIndex].Name;
 			if ((activeTab == "tabExceedanceHistory"))
@@ -553,7 +553,7 @@ namespace R22R44_EMU
 			}
 		}
 
-		private void SetTermperatureScale()
+		private void SetTemperatureScale()
 		{
 			SetFlightGraphScales();
 			SetExceedGraphScales();

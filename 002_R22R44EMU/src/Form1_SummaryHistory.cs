@@ -32,14 +32,14 @@ namespace R22R44_EMU
             string sDateFormat = "dd-MM-yyyy\nHH:mm:ss.f";
             char cAircraftType;
             DataRow[] rows;
-            float refRotorHz = 0f, refEngineHz = 0f, refCHireF = 0f, refOTireF = 0f;
-            float refRotorRPM = 0f, refEngineRPM = 0f;
+            float rotorPercentPerHz = 0f, rotorRPMPerPercent = 0f, engineRPMPerHz = 0f, engineRPMPerPercent = 0f;
+            float rotorRPMPerHz = 0f, enginePercentPerHz = 0f;
             string limits;
             if (usbdevice == null && !bDataFromFile) return;
 
             lblSWVersion.Text =  "EMU Firmware Version: " + emuData.SWversion;
             lblTodaysDate.Text = "EMU Date: " + emuData.EMUDateTime.ToString(sDTFormat);
-            lblTotalRecordTime.Text = "Total Recorded Hours: " + ((float)emuData.RecordHours / 3600f).ToString("N3");
+            lblTotalRecordTime.Text = "Total Recorded Hours: " + (emuData.RecordHours / 3600f).ToString("N3");
             lblLastReset.Text = "Last Reset Date (DD-MM-YYYY):  " + emuData.LastMechanicReset.ToString(sDTFormat) + " GMT";
             if (emuData.AircraftType.Length > 0)
             {
@@ -64,10 +64,10 @@ namespace R22R44_EMU
                 case 'B':
                 case 'C':
                 case 'D':
-                    refRotorHz = 1.3784461f; refRotorRPM = 7.030075f;
-                    refEngineHz = 5.1f; refEngineRPM = 0.18099548f;
-                    refCHireF = 4.6153846f;
-                    refOTireF = 25.5f;
+                    rotorPercentPerHz = 1.3784461f; rotorRPMPerHz = 7.030075f;
+                    rotorRPMPerPercent = 5.1f; enginePercentPerHz = 0.18099548f;
+                    engineRPMPerHz = 4.6153846f;
+                    engineRPMPerPercent = 25.5f;
                     rows = dtAircraftType.Select("Code = '" + cAircraftType + "'");
                     break;
 
@@ -79,20 +79,20 @@ namespace R22R44_EMU
                 case 'J':
                 case 'K':
                 case 'L':
-                    refRotorHz = 1.3784461f; refRotorRPM = 7.030075f;
-                    refEngineHz = 5.1f; refEngineRPM = 1.1764706f;
-                    refCHireF = 4.6153846f;
-                    refOTireF = 3.9230769f;
+                    rotorPercentPerHz = 1.3784461f; rotorRPMPerHz = 7.030075f;
+                    rotorRPMPerPercent = 5.1f; enginePercentPerHz = 1.1764706f;
+                    engineRPMPerHz = 4.6153846f;
+                    engineRPMPerPercent = 3.9230769f;
                     rows = dtAircraftType.Select("Code = '" + cAircraftType + "'");
                     break;
 
                 case 'M':
                 case 'N':
                 case 'O':
-                    refRotorHz = 1.4477211f; refRotorRPM = 5.7908845f;
-                    refEngineHz = 4.0f; refEngineRPM = 0.17320427f;
-                    refCHireF = 4.6153846f;
-                    refOTireF = 26.647058f;
+                    rotorPercentPerHz = 1.4477211f; rotorRPMPerHz = 5.7908845f;
+                    rotorRPMPerPercent = 4.0f; enginePercentPerHz = 0.17320427f;
+                    engineRPMPerHz = 4.6153846f;
+                    engineRPMPerPercent = 26.647058f;
                     rows = dtAircraftType.Select("Code = '" + cAircraftType + "'");
                     break;
 
@@ -107,18 +107,18 @@ namespace R22R44_EMU
                 case 'X':
                 case 'Y':
                 case 'Z':
-                    refRotorHz = 1.4477211f; refRotorRPM = 5.7908845f;
-                    refEngineHz = 4.0f; refEngineRPM = 1.1258278f;
-                    refCHireF = 4.6153846f;
-                    refOTireF = 4.0995474f;
+                    rotorPercentPerHz = 1.4477211f; rotorRPMPerHz = 5.7908845f;
+                    rotorRPMPerPercent = 4.0f; enginePercentPerHz = 1.1258278f;
+                    engineRPMPerHz = 4.6153846f;
+                    engineRPMPerPercent = 4.0995474f;
                     rows = dtAircraftType.Select("Code = '" + cAircraftType + "'");
                     break;
 
                 default:
-                    refRotorHz = 0f; refRotorRPM = 0f;
-                    refEngineHz = 0f; refEngineRPM = 0f;
-                    refCHireF = 0f;
-                    refOTireF = 0;
+                    rotorPercentPerHz = 0f; rotorRPMPerHz = 0f;
+                    rotorRPMPerPercent = 0f; enginePercentPerHz = 0f;
+                    engineRPMPerHz = 0f;
+                    engineRPMPerPercent = 0;
                     cAircraftType = '\0';
                     rows = null;
                     break;
@@ -131,7 +131,7 @@ namespace R22R44_EMU
 
                 temp = (float)rows[0]["Rotor Speed Limit"];
                 limits = temp.ToString("####") + "\n";
-                temp *= refEngineHz;
+                temp *= rotorRPMPerPercent;
                 limits += temp.ToString("####");
                 flimit = emuData.RotorLimit;
             }
@@ -147,7 +147,7 @@ namespace R22R44_EMU
             if (exList.Count >= 1)
             {
                 value = exList[0].fValue;
-                lblRotorMax1.Text = string.Format("{0:F1}\n{1:F1}", value * refRotorHz, value * refRotorRPM);
+                lblRotorMax1.Text = string.Format("{0:F1}\n{1:F1}", value * rotorPercentPerHz, value * rotorRPMPerHz);
                 lblRotorMax1.ForeColor = (flimit > 0) && (value > flimit) ? Color.Red : Color.Black;
                 lblRotorMax1Time.Text = exList[0].dtWhen.ToString(sDateFormat);
             }
@@ -156,7 +156,7 @@ namespace R22R44_EMU
             if (exList.Count >= 2)
             {
                 value = exList[1].fValue;
-                lblRotorMax2.Text = string.Format("{0:F1}\n{1:F1}", value * refRotorHz, value * refRotorRPM);
+                lblRotorMax2.Text = string.Format("{0:F1}\n{1:F1}", value * rotorPercentPerHz, value * rotorRPMPerHz);
                 lblRotorMax2.ForeColor = (flimit > 0) && (value > flimit) ? Color.Red : Color.Black;
                 lblRotorMax2Time.Text = exList[1].dtWhen.ToString(sDateFormat);
             }
@@ -165,7 +165,7 @@ namespace R22R44_EMU
             if (exList.Count >= 3)
             {
                 value = exList[2].fValue;
-                lblRotorMax3.Text = string.Format("{0:F1}\n{1:F1}", value * refRotorHz, value * refRotorRPM);
+                lblRotorMax3.Text = string.Format("{0:F1}\n{1:F1}", value * rotorPercentPerHz, value * rotorRPMPerHz);
                 lblRotorMax3.ForeColor = (flimit > 0) && (value > flimit) ? Color.Red : Color.Black;
                 lblRotorMax3Time.Text = exList[2].dtWhen.ToString(sDateFormat);
             }
@@ -178,7 +178,7 @@ namespace R22R44_EMU
 
                 temp = (float)rows[0]["Engine Speed Limit"];
                 limits = temp.ToString("####") + "\n";
-                temp *= refOTireF;
+                temp *= engineRPMPerPercent;
                 limits += temp.ToString("####");
                 flimit = emuData.EngineLimit;
             }
@@ -194,7 +194,7 @@ namespace R22R44_EMU
             if (exList.Count >= 1)
             {
                 value = exList[0].fValue;
-                lblEngineMax1.Text = string.Format("{0:F1}\n{1:F1}", value * refEngineRPM, value * refCHireF);
+                lblEngineMax1.Text = string.Format("{0:F1}\n{1:F1}", value * enginePercentPerHz, value * engineRPMPerHz);
                 lblEngineMax1.ForeColor = (flimit > 0) && (value > flimit) ? Color.Red : Color.Black;
                 lblEngineMax1Time.Text = exList[0].dtWhen.ToString(sDateFormat);
             }
@@ -203,7 +203,7 @@ namespace R22R44_EMU
             if (exList.Count >= 2)
             {
                 value = exList[1].fValue;
-                lblEngineMax2.Text = string.Format("{0:F1}\n{1:F1}", value * refEngineRPM, value * refCHireF);
+                lblEngineMax2.Text = string.Format("{0:F1}\n{1:F1}", value * enginePercentPerHz, value * engineRPMPerHz);
                 lblEngineMax2.ForeColor = (flimit > 0) && (value > flimit) ? Color.Red : Color.Black;
                 lblEngineMax2Time.Text = exList[1].dtWhen.ToString(sDateFormat);
             }
@@ -212,7 +212,7 @@ namespace R22R44_EMU
             if (exList.Count >= 3)
             {
                 value = exList[2].fValue;
-                lblEngineMax3.Text = string.Format("{0:F1}\n{1:F1}", value * refEngineRPM, value * refCHireF);
+                lblEngineMax3.Text = string.Format("{0:F1}\n{1:F1}", value * enginePercentPerHz, value * engineRPMPerHz);
                 lblEngineMax3.ForeColor = (flimit > 0) && (value > flimit) ? Color.Red : Color.Black;
                 lblEngineMax3Time.Text = exList[2].dtWhen.ToString(sDateFormat);
             }

@@ -112,7 +112,7 @@ namespace R22R44EMU.Tests
                 // record 5 of flight 2 with its CHT not validated
                 Form1.EMUData data = form.Data();
                 data.RawLogData[(Rig.FlightRecords + 5) * 48 + 45] &= 0xFB;
-                typeof(Form1).GetField("GetRawItem_prev_rec", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, -1);
+                typeof(Form1).GetField("cachedRawItemRecord", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, -1);
                 Assert.Equal("Inv", grid.Rows[5].Cells[3].Value);
                 form.Menu("mnuShowUnvalidatedValues");
                 Assert.Equal(200f, grid.Rows[5].Cells[3].Value);
