@@ -72,38 +72,38 @@ public class BlueGigaModule : IDisposable {
     }
 
     public void WriteGAPValues() {
-        AttributeWriteServer(3, System.Text.Encoding.ASCII.GetBytes(DeviceName));
+        AttributeWriteServer(BTHandle.DeviceName, System.Text.Encoding.ASCII.GetBytes(DeviceName));
         AwaitResponse(500);
     }
 
     public void WriteDISValues() {
-        AttributeWriteServer(8, System.Text.Encoding.ASCII.GetBytes(ModelString));
+        AttributeWriteServer(BTHandle.ModelNumber, System.Text.Encoding.ASCII.GetBytes(ModelString));
         AwaitResponse(500);
 
-        AttributeWriteServer(11, System.Text.Encoding.ASCII.GetBytes(ManufacturerString));
+        AttributeWriteServer(BTHandle.Manufacturer, System.Text.Encoding.ASCII.GetBytes(ManufacturerString));
         AwaitResponse(500);
 
-        AttributeWriteServer(14, System.Text.Encoding.ASCII.GetBytes(SerialString));
+        AttributeWriteServer(BTHandle.SerialNumber, System.Text.Encoding.ASCII.GetBytes(SerialString));
         AwaitResponse(500);
 
-        AttributeWriteServer(17, System.Text.Encoding.ASCII.GetBytes(SoftwareVersion));
+        AttributeWriteServer(BTHandle.SoftwareRevision, System.Text.Encoding.ASCII.GetBytes(SoftwareVersion));
         AwaitResponse(500);
 
     }
 
     public void SendRegisterControl() {
         Server.WriteRegisterControl(RegisterControl);
-        AttributeWriteServer(21, Server.ReadRegisterControl());
+        AttributeWriteServer(BTHandle.RegisterControl, Server.ReadRegisterControl());
         AwaitResponse(500);
     }
 
     public void SendRegisterData() {
-        AttributeSendClient(25, RegisterData);
+        AttributeSendClient(BTHandle.RegisterData, RegisterData);
         AwaitResponse(500);
     }
 
     public void WriteRegisterData() {
-        AttributeWriteServer(25, RegisterData);
+        AttributeWriteServer(BTHandle.RegisterData, RegisterData);
     }
 
     public void Reset() {
@@ -194,10 +194,10 @@ public class BlueGigaModule : IDisposable {
             }
         }
 
-        if (handle == 25) {
+        if (handle == BTHandle.RegisterData) {
             RegisterData = sent;
         }
-        else if (handle == 21) {
+        else if (handle == BTHandle.RegisterControl) {
             RegisterControl = sent;
         }
 
@@ -210,8 +210,8 @@ public class BlueGigaModule : IDisposable {
 
         if (Server.LogDumpEnabled) {
             var LogData = Server.ReadRegisterData();
-            AttributeSendClient(25, LogData);
-            OnDataUpdate(this, new DataChangedArgs(25));
+            AttributeSendClient(BTHandle.RegisterData, LogData);
+            OnDataUpdate(this, new DataChangedArgs(BTHandle.RegisterData));
             Thread.Sleep(10);
         }
     }
@@ -315,7 +315,7 @@ public class BlueGigaModule : IDisposable {
 
             SerialSPP.Read(buffer, 0, Length);
 
-            API.WriteAttribute(33, buffer.Take(Length).ToArray());
+            API.WriteAttribute(BTHandle.SPPTxData, buffer.Take(Length).ToArray());
 
             AwaitResponse(100);
         }
@@ -337,7 +337,7 @@ public class BlueGigaModule : IDisposable {
 
             buffer = System.Text.Encoding.ASCII.GetBytes(s.Skip(written).Take(Length).ToArray());
 
-            API.WriteAttribute(33, buffer);
+            API.WriteAttribute(BTHandle.SPPTxData, buffer);
             AwaitResponse(50);
 
             written += Length;
@@ -350,26 +350,26 @@ public class BlueGigaModule : IDisposable {
     private void AttributeUserRead(object sender, AttributeUserReadEventArgs args) {
         byte[] response = new byte[] { 0xFF };
 
-        if (args.Handle == 8) {
+        if (args.Handle == BTHandle.ModelNumber) {
             // Model string
             response = ModelString.ToBytes();
         }
-        else if (args.Handle == 11) {
+        else if (args.Handle == BTHandle.Manufacturer) {
             // Manufacturer string
             response = ManufacturerString.ToBytes();
         }
-        else if (args.Handle == 14) {
+        else if (args.Handle == BTHandle.SerialNumber) {
             // Serial Number
             response = SerialString.ToBytes();
         }
-        else if (args.Handle == 17) {
+        else if (args.Handle == BTHandle.SoftwareRevision) {
             // Software Version
             response = SoftwareVersion.ToBytes();
         }
-        else if (args.Handle == 21) {
+        else if (args.Handle == BTHandle.RegisterControl) {
             response = Server.ReadRegisterControl();
         }
-        else if (args.Handle == 25) {
+        else if (args.Handle == BTHandle.RegisterData) {
             if (args.Offset == 0) {
                 RegisterData = Server.ReadRegisterData();
             }
@@ -394,7 +394,7 @@ public class BlueGigaModule : IDisposable {
 
         try {
             // Serial Port Pass thru
-            if (args.Handle == 30) {
+            if (args.Handle == BTHandle.SPPRxData) {
 
                 string s = System.Text.Encoding.ASCII.GetString(args.Data);
 
@@ -404,10 +404,10 @@ public class BlueGigaModule : IDisposable {
 
                 System.Console.WriteLine("SPP Data Rx: " + System.Text.Encoding.ASCII.GetString(args.Data));
             }
-            else if (args.Handle == 21) {
+            else if (args.Handle == BTHandle.RegisterControl) {
                 RegisterControl = args.Data;
             }
-            else if (args.Handle == 25) {
+            else if (args.Handle == BTHandle.RegisterData) {
                 if (args.Offset == 0) {
                     RegisterData = args.Data;
                 }
@@ -441,7 +441,7 @@ public class BlueGigaModule : IDisposable {
     private void SendDataUpdate(UInt16 Handle) {
         byte[]? data = null;
 
-        if (Handle == 21) {
+        if (Handle == BTHandle.RegisterControl) {
             data = Server.ReadRegisterControl();
         }
 
