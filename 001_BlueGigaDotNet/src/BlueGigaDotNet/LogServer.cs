@@ -10,7 +10,7 @@ namespace BlueGigaDotNet
     {
         public byte[] LogControl { get; set; } // 4 bytes, configuration flags
         public uint LogEntryCount { get { return (uint)Logs.Count; } }
-        public uint LogReadControl { get { return (uint)(AutoDumpEnabled ? 1 : 0); } set { AutoDumpEnabled = ((value & 1) == 1); } }
+        public uint LogReadControl { get { return AutoDumpEnabled ? Register.MaskAutoDump : 0; } set { AutoDumpEnabled = ((value & Register.MaskAutoDump) == Register.MaskAutoDump); } }
 
         private EpochTime endTime;
         public EpochTime LogReadStartTime {

@@ -63,9 +63,9 @@ namespace BlueGigaDotNet
         public bool WriteRegisterData(byte[] data)
         {
             bool result = true;
-            if (this.Address == 0x5100) //Start Read Log Entries
+            if (this.Address == Register.LogReadControl) //Start Read Log Entries
             {
-                LogDumpEnabled = (data[0] & 1) == 1;
+                LogDumpEnabled = (data[0] & Register.MaskAutoDump) == Register.MaskAutoDump;
                 LogServer.AutoDumpEnabled = LogDumpEnabled;
             }
             else
@@ -73,13 +73,13 @@ namespace BlueGigaDotNet
                 LogDumpEnabled = false;
                 switch (this.Address)
                 {
-                    case 0x5020: // Log Read Start Time
+                    case Register.LogReadStartTime: // Log Read Start Time
                         LogServer.LogReadStartTime = new EpochTime(data);
                         break;
-                    case 0x5030: // Log Read End Time
+                    case Register.LogReadEndTime: // Log Read End Time
                         LogServer.LogReadEndTime = new EpochTime(data);
                         break;
-                    case 0x5040: // Log Read Increment Time
+                    case Register.LogReadIncrementTime: // Log Read Increment Time
                         LogServer.LogReadIncrementTime = new EpochTime(data);
                         break;
                     default:
@@ -98,56 +98,56 @@ namespace BlueGigaDotNet
             switch (this.Address)
             {
                 //Info Registers
-                case 0x0100: // Software Version
+                case Register.SoftwareVersion: // Software Version
                     result = SoftwareVersion;
                     break;
-                case 0x1000: // API Version
+                case Register.APIVersion: // API Version
                     result = APIVersion;
                     break;
-                case 0x2000: // Flight Time... To be parsed elsewhere
+                case Register.FlightTime: // Flight Time... To be parsed elsewhere
                     result = new byte[8];
                     Array.ConstrainedCopy(BitConverter.GetBytes((uint)FlightTime.TotalHours), 0, result, 0, 4);
                     Array.ConstrainedCopy(BitConverter.GetBytes((UInt16)FlightTime.Minutes), 0, result, 4, 2);
                     Array.ConstrainedCopy(BitConverter.GetBytes((UInt16)FlightTime.Seconds), 0, result, 6, 2);
                     break;
-                case 0x1010: // Aircraft Indentifier
+                case Register.Identifier: // Aircraft Identifier
                     result = Encoding.ASCII.GetBytes(Identifier);
                     break;
-                case 0x2010: // Current Date-Time
+                case Register.CurrentTime: // Current Date-Time
                     CurrentTime = EpochTime.ConvertToEpoch(DateTime.UtcNow);
                     result = CurrentTime.GetBytes();
                     break;
-                case 0x4000: // Number of Exceedances
+                case Register.Exceedances: // Number of Exceedances
                     result[0] = Exceedances;
                     Array.Resize(ref result, 1);
                     break;
                 //Setting Registers
-                case 0x3000: // Overspeed Limit - rotor rpm
-                case 0x3004: // Overspeed Limit - engine rpm
-                case 0x3008: // Critical Limit - cht
-                case 0x300C: // Critical Limit - ot
-                case 0x3010: // Critical Limit - egt
+                case Register.LimitRotorRPM: // Overspeed Limit - rotor rpm
+                case Register.LimitEngineRPM: // Overspeed Limit - engine rpm
+                case Register.LimitCHT: // Critical Limit - cht
+                case Register.LimitOT: // Critical Limit - ot
+                case Register.LimitEGT: // Critical Limit - egt
                     result = ReadLimits();
                     break;
 
                 //Log Server Control
-                case 0x5000: // Log Server Control
+                case Register.LogControl: // Log Server Control
                     result = LogServer.LogControl;
                     break;
-                case 0x5010: // Log Entry Count
+                case Register.LogEntryCount: // Log Entry Count
                     result = BitConverter.GetBytes(LogServer.LogEntryCount);
                     break;
-                case 0x5100: // Read Log Entry
+                case Register.LogReadControl: // Read Log Entry
                     result = LogServer.ReadLogEntry();
                     LogDumpEnabled = LogServer.AutoDumpEnabled;
                     break;
-                case 0x5020: // Log Read Start Time
+                case Register.LogReadStartTime: // Log Read Start Time
                     result = LogServer.LogReadStartTime.GetBytes();
                     break;
-                case 0x5030: // Log Read End Time
+                case Register.LogReadEndTime: // Log Read End Time
                     result = LogServer.LogReadEndTime.GetBytes();
                     break;
-                case 0x5040: // Log Read Increment Time
+                case Register.LogReadIncrementTime: // Log Read Increment Time
                     result = BitConverter.GetBytes(LogServer.LogReadIncrementTime.Seconds);
                     break;
                 
@@ -160,7 +160,7 @@ namespace BlueGigaDotNet
         {
             List<byte> temp = new List<byte>();
 
-            ushort addressCap = (0x3010 + 0x0004);
+            ushort addressCap = Register.LimitEGT + 0x0004;
             ushort addressIndex = this.Address;
             //read the length from the control... 0 means any size read (or use a max)
             int length = ((this.Length > 0) ? this.Length : 4);
@@ -173,19 +173,19 @@ namespace BlueGigaDotNet
             {
                 switch (addressIndex)
                 {
-                    case 0x3000: // overspeed - rotor
+                    case Register.LimitRotorRPM: // overspeed - rotor
                         temp.AddRange(BitConverter.GetBytes(LimitRotorRPM));
                         break;
-                    case 0x3004: // overspeed - engine
+                    case Register.LimitEngineRPM: // overspeed - engine
                         temp.AddRange(BitConverter.GetBytes(LimitEngineRPM));
                         break;
-                    case 0x3008: // critical - cht
+                    case Register.LimitCHT: // critical - cht
                         temp.AddRange(BitConverter.GetBytes(LimitCHT));
                         break;
-                    case 0x300C: // critical - ot
+                    case Register.LimitOT: // critical - ot
                         temp.AddRange(BitConverter.GetBytes(LimitOT));
                         break;
-                    case 0x3010: // critical - egt
+                    case Register.LimitEGT: // critical - egt
                         temp.AddRange(BitConverter.GetBytes(LimitEGT));
                         break;
                     default:
