@@ -13,7 +13,7 @@ public class Address {
     }
 
     public Address(byte[] set) {
-        SetAddress(set.ToArray());
+        SetAddress(set);
     }
 
     public void SetAddress(byte[] set) {

@@ -30,10 +30,7 @@ namespace BlueGigaDotNet
             {
                 Connection = data[0];
                 Flags = data[1];
-                byte[] temp;
-                temp = data.Skip(2).Take(6).Reverse().ToArray();
-
-                Address = new Address(temp);
+                Address = new Address(data.Skip(2).Take(6).Reverse().ToArray());
                 AddressType = data[8];
                 ConnectionInterval = (UInt16)(data[10] << 8 | data[9]);
                 Timeout = (UInt16)(data[12] << 8 | data[11]);
@@ -380,7 +377,7 @@ namespace BlueGigaDotNet
             while (Parameters > 0)
             {
                 if (i > parameters.Count()) throw new IndexOutOfRangeException();
-                var parmType = (BGParameterType)(byte)(Parameters & 0x0F);
+                var parmType = (BGParameterType)(Parameters & 0x0F);
                 switch (parmType)
                 {
                     case BGParameterType.UInt8:
@@ -389,12 +386,12 @@ namespace BlueGigaDotNet
                         break;
                     case BGParameterType.UInt16:
                     case BGParameterType.Int16:
-                        Array.Copy(BitConverter.GetBytes(Convert.ToUInt16(parameters[i++])).ToArray(), 0, packet.payload, pos, 2);
+                        Array.Copy(BitConverter.GetBytes(Convert.ToUInt16(parameters[i++])), 0, packet.payload, pos, 2);
                         pos += 2;
                         break;
                     case BGParameterType.UInt32:
                     case BGParameterType.Int32:
-                        Array.Copy(BitConverter.GetBytes(Convert.ToUInt32(parameters[i++])).ToArray(), 0, packet.payload, pos, 4);
+                        Array.Copy(BitConverter.GetBytes(Convert.ToUInt32(parameters[i++])), 0, packet.payload, pos, 4);
                         pos += 4;
                         break;
                     case BGParameterType.HWAddress:
@@ -614,14 +611,14 @@ namespace BlueGigaDotNet
         public void ConnectionDisconnectedHandler(BGMessageIndex messageIndex, byte[] data)
         {
             IsConnected = false;
-            var result = Enum.GetName(typeof(BGStatus), (BGStatus)(UInt16)(data[2] << 8 | data[1]));
+            var result = Enum.GetName(typeof(BGStatus), (BGStatus)(data[2] << 8 | data[1]));
             ColorConsole.WriteLine("Connection " + data[0] + " terminated: " + result, ConsoleColor.Yellow);
             OnConnectionDisconnected(API[messageIndex], new EventArgs());
         }
 
         public void StatusHandler(BGMessageIndex messageIndex, byte[] data)
         {
-            var status = (BGStatus)(UInt16)(data[1] << 8 | data[0]);
+            var status = (BGStatus)(data[1] << 8 | data[0]);
             ColorConsole.WriteLine(Enum.GetName(typeof(BGStatus), status), ConsoleColor.DarkYellow);
         }
 
@@ -653,7 +650,7 @@ namespace BlueGigaDotNet
             Connection = connection;
             Handle = handle;
             Offset = offset;
-            MaxSize = (byte)maxSize;
+            MaxSize = maxSize;
         }
     }
 

@@ -209,8 +209,7 @@ public class BlueGigaModule : IDisposable {
         ReadFromSerial();
 
         if (Server.LogDumpEnabled) {
-            var LogData = Server.ReadRegisterData();
-            AttributeSendClient(BTHandle.RegisterData, LogData);
+            AttributeSendClient(BTHandle.RegisterData, Server.ReadRegisterData());
             OnDataUpdate(this, new DataChangedArgs(BTHandle.RegisterData));
             Thread.Sleep(10);
         }
@@ -304,9 +303,7 @@ public class BlueGigaModule : IDisposable {
 
         byte[] buffer = new byte[20]; //  max regular message size is 20 bytes
 
-        int Length = 0;
-
-        Length = SerialSPP.BytesToRead;
+        int Length = SerialSPP.BytesToRead;
 
         if (Length > 0) {
 
@@ -324,8 +321,6 @@ public class BlueGigaModule : IDisposable {
 
     public void WriteSerialTx(string s) {
 
-        byte[] buffer = new byte[20]; //  max regular message size is 20 bytes
-
         int total = s.Length;
         int written = 0;
 
@@ -333,9 +328,9 @@ public class BlueGigaModule : IDisposable {
 
             int Length = total - written;
 
-            Length = (Length > 20 ? 20 : Length);
+            Length = (Length > 20 ? 20 : Length); //  max regular message size is 20 bytes
 
-            buffer = System.Text.Encoding.ASCII.GetBytes(s.Skip(written).Take(Length).ToArray());
+            byte[] buffer = System.Text.Encoding.ASCII.GetBytes(s.Skip(written).Take(Length).ToArray());
 
             API.WriteAttribute(BTHandle.SPPTxData, buffer);
             AwaitResponse(50);
@@ -402,7 +397,7 @@ public class BlueGigaModule : IDisposable {
                     SerialSPP.Write(s);
                 }
 
-                System.Console.WriteLine("SPP Data Rx: " + System.Text.Encoding.ASCII.GetString(args.Data));
+                System.Console.WriteLine("SPP Data Rx: " + s);
             }
             else if (args.Handle == BTHandle.RegisterControl) {
                 RegisterControl = args.Data;

@@ -33,7 +33,6 @@ public class EpochTime {
         }
 
         if (data.Length >= 6) {
-            Seconds = BitConverter.ToUInt32(data, 0);
             Milliseconds = BitConverter.ToUInt16(data, 4);
         }
     }
@@ -48,7 +47,7 @@ public class EpochTime {
     }
 
     public UInt64 TotalMilliseconds {
-        get { return ((UInt64)Seconds * 1000 + (UInt64)Milliseconds); }
+        get { return ((UInt64)Seconds * 1000 + Milliseconds); }
         set { Seconds = (UInt32)(value / 1000); Milliseconds = (ushort)(value % 1000); }
     }
 
@@ -74,9 +73,7 @@ public class EpochTime {
     }
 
     public static DateTime ConvertFromEpoch(uint seconds, ushort milliseconds) {
-        DateTime start = ORIGIN;
-        start = start.AddSeconds(seconds);
-        return start.AddMilliseconds(milliseconds);
+        return ORIGIN.AddSeconds(seconds).AddMilliseconds(milliseconds);
     }
 
     public static DateTime ConvertFromEpoch(EpochTime time) {

@@ -44,7 +44,7 @@ public class MessageHeader {
             else return BGCommandResponse.Error;
         }
         set {
-            data[3] = (byte)(ushort)value;
+            data[3] = (byte)value;
             data[2] = (byte)(((ushort)value >> 8) & 0xf);
         }
     }
@@ -57,7 +57,7 @@ public class MessageHeader {
             else return BGEvent.Error;
         }
         set {
-            data[3] = (byte)(ushort)value;
+            data[3] = (byte)value;
             data[2] = (byte)(((ushort)value >> 8) & 0xf);
         }
     }
