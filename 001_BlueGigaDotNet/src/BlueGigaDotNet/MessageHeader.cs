@@ -38,7 +38,7 @@ public class MessageHeader {
     /// <summary>Command/Response</summary>
     public BGCommandResponse CommandResponse {
         get {
-            if ((byte)Type == 0) {
+            if (Type == BGMessageType.CommandResponse) {
                 return (BGCommandResponse)((data[2] << 8) | data[3]);
             }
             else return BGCommandResponse.Error;
