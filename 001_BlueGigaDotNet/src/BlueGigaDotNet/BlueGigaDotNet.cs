@@ -367,17 +367,17 @@ namespace BlueGigaDotNet
                 throw new NotImplementedException("Message Index [" + Enum.GetName(typeof(BGMessageIndex), message) + "] not implemented.");
             }
             packet.header = API[message].Header;
-            uint Parameters = API[message].Parameters;
+            uint parameterTypes = API[message].Parameters;
 
             int i = 0;
             int pos = 0;
             ushort size = 0;
             byte[] temp = new byte[] { };
 
-            while (Parameters > 0)
+            while (parameterTypes > 0)
             {
                 if (i > parameters.Count()) throw new IndexOutOfRangeException();
-                var parmType = (BGParameterType)(Parameters & 0x0F);
+                var parmType = (BGParameterType)(parameterTypes & 0x0F);
                 switch (parmType)
                 {
                     case BGParameterType.UInt8:
@@ -417,7 +417,7 @@ namespace BlueGigaDotNet
                         break;
 
                 }
-                Parameters >>= 4;
+                parameterTypes >>= 4;
             }
 
             packet.header.Length = (ushort)pos;

@@ -9,7 +9,7 @@ namespace BlueGigaDotNet
         static void Main(string[] args)
         {
             string com = "";
-            string com2 = "";
+            string terminalCom = "";
 
             if (args.Length != 0)
             {
@@ -21,7 +21,7 @@ namespace BlueGigaDotNet
                 com = Console.ReadLine().Trim(' ').ToUpper();
 
                 Console.Write("Enter COM Port for Terminal:");
-                com2 = Console.ReadLine().Trim(' ').ToUpper();
+                terminalCom = Console.ReadLine().Trim(' ').ToUpper();
             }
             
             //check if our entered com port is valid
@@ -30,10 +30,10 @@ namespace BlueGigaDotNet
                 ColorConsole.WriteLine("Port " + com + " not found", ConsoleColor.Red);
                 return;
             }
-            if (!SerialPort.GetPortNames().Contains(com2))
+            if (!SerialPort.GetPortNames().Contains(terminalCom))
             {
-                ColorConsole.WriteLine("Port " + com2 + " not found", ConsoleColor.DarkRed);
-                com2 = "";
+                ColorConsole.WriteLine("Port " + terminalCom + " not found", ConsoleColor.DarkRed);
+                terminalCom = "";
             }
             try
             {
@@ -41,11 +41,11 @@ namespace BlueGigaDotNet
                 {
                     //init variables
                     bool running = true;
-                    ConsoleKeyInfo i = new ConsoleKeyInfo();
+                    ConsoleKeyInfo key = new ConsoleKeyInfo();
 
-                    if (com2 != "")
+                    if (terminalCom != "")
                     {
-                        module.SerialSPP = new SerialPort(com2);
+                        module.SerialSPP = new SerialPort(terminalCom);
                         module.SerialSPP.Open();
                     }
 
@@ -54,24 +54,24 @@ namespace BlueGigaDotNet
                     {
                         if (Console.KeyAvailable)
                         {
-                            i = Console.ReadKey();
-                            if (i.KeyChar == 'a')
+                            key = Console.ReadKey();
+                            if (key.KeyChar == 'a')
                             {
                                 Console.WriteLine();
                                 module.Advertise();
                                 System.Threading.Thread.Sleep(250);
                             }
-                            if(i.KeyChar == 'r')
+                            if(key.KeyChar == 'r')
                             {
                                 Console.WriteLine();
                                 module.Reset();
                             }
-                            if (i.KeyChar == 'q')
+                            if (key.KeyChar == 'q')
                             {
                                 Console.WriteLine();
                                 running = false;
                             }
-                            if(i.KeyChar == 'd')
+                            if(key.KeyChar == 'd')
                             {
                                 Console.WriteLine();
                                 module.Disconnect();
