@@ -38,13 +38,13 @@ public class MessageHeader {
     /// <summary>Command/Response</summary>
     public BGCommandResponse CommandResponse {
         get {
-            if ((byte)Type == 0) {
+            if (Type == BGMessageType.CommandResponse) {
                 return (BGCommandResponse)((data[2] << 8) | data[3]);
             }
             else return BGCommandResponse.Error;
         }
         set {
-            data[3] = (byte)(ushort)value;
+            data[3] = (byte)value;
             data[2] = (byte)(((ushort)value >> 8) & 0xf);
         }
     }
@@ -57,7 +57,7 @@ public class MessageHeader {
             else return BGEvent.Error;
         }
         set {
-            data[3] = (byte)(ushort)value;
+            data[3] = (byte)value;
             data[2] = (byte)(((ushort)value >> 8) & 0xf);
         }
     }
