@@ -152,8 +152,6 @@ namespace USB
 
         public bool Open()
         {
-            byte cfg_val = 0xFF;
-
             if (m_deviceHandle != null)
             {
                 wholeUSBDevice = m_deviceHandle as IUsbDevice;
@@ -171,7 +169,7 @@ namespace USB
                         return false;
                     }
 
-                    wholeUSBDevice.GetConfiguration(out cfg_val);
+                    wholeUSBDevice.GetConfiguration(out _);
                     if (!wholeUSBDevice.SetConfiguration(1))
                     {
                         Console.WriteLine("Could not set configuration");

@@ -121,9 +121,9 @@ namespace USB
             this.Size = file.ReadUInt32();
             this.ImageType = Encoding.Default.GetString(file.ReadBytes(4));
             this.Version = file.ReadUInt16();
-            uint pad2 = file.ReadUInt16(); // extra 16bit padding
-            uint pad3 = file.ReadUInt32();  // extra 32bit padding
-            uint pad4 = file.ReadUInt32();  // extra 32bit padding
+            file.ReadUInt16(); // extra 16bit padding
+            file.ReadUInt32();  // extra 32bit padding
+            file.ReadUInt32();  // extra 32bit padding
             this.CRC = file.ReadUInt32();
             this.Payload = file.ReadBytes(4); // Load Payload bytes with String
 
@@ -132,10 +132,10 @@ namespace USB
                 this.LoadMap.StartAddress = Endian.Swap32(file.ReadUInt32());
                 this.LoadMap.SignatureAddress = Endian.Swap32(file.ReadUInt32());
                 this.LoadMap.MemoryEnd = Endian.Swap32(file.ReadUInt32());
-                uint pad6 = file.ReadUInt32();  // extra 32bit padding
-                uint pad7 = file.ReadUInt32();  // extra 32bit padding
-                uint pad8 = file.ReadUInt32();  // extra 32bit padding
-                uint pad9 = file.ReadUInt32();  // extra 32bit padding
+                file.ReadUInt32();  // extra 32bit padding
+                file.ReadUInt32();  // extra 32bit padding
+                file.ReadUInt32();  // extra 32bit padding
+                file.ReadUInt32();  // extra 32bit padding
                 this.Payload = file.ReadBytes((int)this.Size); // Read the rest of the Payload bytes
             }
             else   // We do not have a load map, load the rest of the data and initialize the map

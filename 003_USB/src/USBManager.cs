@@ -71,8 +71,7 @@ namespace USB
 
         public USBDevice FindUSB(string serial)
         {
-            USBDevice d = devices.Find(x => x.SerialString == serial);
-            return d;
+            return devices.Find(x => x.SerialString == serial);
         }
 
         public bool RebootUSB(USBDevice device, bool bootloader)

@@ -236,7 +236,7 @@ namespace USB
             BinaryWriter bw = new BinaryWriter(new FileStream(filepath, FileMode.Create, FileAccess.Write));
             bw.Write(mcia_id);
 
-            fileLength = (UInt32)FILE_HEADER_SIZE;
+            fileLength = FILE_HEADER_SIZE;
 
             foreach (USBImage img in images)
             {
