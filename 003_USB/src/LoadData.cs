@@ -6,8 +6,8 @@ namespace USB
         {
             // Set the default given the full memory
             this.StartAddress = 0;
-            this.SignatureAddress = 131064;
-            this.MemoryEnd = 131072;
+            this.SignatureAddress = (uint)MicroAddress.APP_SIG;
+            this.MemoryEnd = (uint)MicroAddress.MICRO_MEMORY_END;
         }
 
         public uint StartAddress { get; set; }

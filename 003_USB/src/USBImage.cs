@@ -179,23 +179,23 @@ namespace USB
             switch (this.Type)
             {
                 case IMAGE_TYPE.IMAGETYPE_PROC_BOOT:      // Processor loader
-                    this.LoadMap.StartAddress = 0;
-                    this.LoadMap.SignatureAddress = 49144;  // 0xBFF8
+                    this.LoadMap.StartAddress = (uint)MicroAddress.BOOTLOADER;
+                    this.LoadMap.SignatureAddress = (uint)MicroAddress.BOOTLOADER_SIG;  // 0xBFF8
                     break;
 
                 case IMAGE_TYPE.IMAGETYPE_PROC_APP:       // Processor APP
-                    this.LoadMap.StartAddress = 49152;      // 0xC000
-                    this.LoadMap.SignatureAddress = 131064; // 0x1FFF8
+                    this.LoadMap.StartAddress = (uint)MicroAddress.APP;      // 0xC000
+                    this.LoadMap.SignatureAddress = (uint)MicroAddress.APP_SIG; // 0x1FFF8
                     break;
 
                 case IMAGE_TYPE.IMAGETYPE_PROC_APP1:      // Processor APP 1 / 3
-                    this.LoadMap.StartAddress = 49152;      // 0xC000
-                    this.LoadMap.SignatureAddress = 90104;  // 0x15FF8
+                    this.LoadMap.StartAddress = (uint)MicroAddress.APP;      // 0xC000
+                    this.LoadMap.SignatureAddress = (uint)MicroAddress.APP_SIG_OFFSET;  // 0x15FF8
                     break;
 
                 case IMAGE_TYPE.IMAGETYPE_PROC_APP2:      // Processor APP 2
                     this.LoadMap.StartAddress = 90112;      // 0x16000
-                    this.LoadMap.SignatureAddress = 131064; // 0x1FFF8
+                    this.LoadMap.SignatureAddress = (uint)MicroAddress.APP_SIG; // 0x1FFF8
                     break;
 
                 case IMAGE_TYPE.IMAGETYPE_FPGA_BOOT:      // FPGA loader
