@@ -357,11 +357,11 @@ namespace USB
 
         public int readWithTimeout(ref byte[] data, int numBytes, int timeoutMS)
         {
-            int bw = 0;
+            int bytesRead = 0;
 
             try
             {
-                ErrorCode ec = read_bulk_ep.Read(data, timeoutMS, out bw);
+                ErrorCode ec = read_bulk_ep.Read(data, timeoutMS, out bytesRead);
 
                 if (ec != ErrorCode.None)
                 {
@@ -372,7 +372,7 @@ namespace USB
                 Console.WriteLine("USB Read w/ Timeout Error:" + exc.Message);
             }
 
-            return bw;
+            return bytesRead;
         }
 
         public int write(byte[] data, int numBytes)
@@ -626,9 +626,9 @@ namespace USB
 
         public void PrintDeviceInfo()
         {
-            foreach (KeyValuePair<String, Object> thing in m_deviceHandle.UsbRegistryInfo.DeviceProperties)
+            foreach (KeyValuePair<String, Object> property in m_deviceHandle.UsbRegistryInfo.DeviceProperties)
             {
-                Console.WriteLine(thing.Key.ToString() + " - " + thing.Value.ToString());
+                Console.WriteLine(property.Key.ToString() + " - " + property.Value.ToString());
             }
         }
 

@@ -62,8 +62,8 @@ namespace USB
 
         public static uint CalcFileCRC(string filename)
         {
-            Stream inputse = new FileStream(filename, FileMode.Open);
-            if (inputse == null)
+            Stream input = new FileStream(filename, FileMode.Open);
+            if (input == null)
                 return 0;
             uint crc = 0xffffffff;// init_crc;
             byte[] buffer = new byte[BUFFER_SIZE];
@@ -71,7 +71,7 @@ namespace USB
             int bytesRead = 0;
             do
             {
-                bytesRead = inputse.Read(buffer, 0, BUFFER_SIZE);
+                bytesRead = input.Read(buffer, 0, BUFFER_SIZE);
                 if (totalBytesRead < FILE_HEADER_CRC_OFFSET && totalBytesRead + bytesRead > FILE_HEADER_CRC_OFFSET)
                 {
                     for (int i = 0; i < 4; i++)
@@ -83,7 +83,7 @@ namespace USB
                 totalBytesRead += bytesRead;
             } while (bytesRead > 0);
             crc = ~crc;
-            inputse.Close();
+            input.Close();
             return (crc);
         }
         /// <summary>
