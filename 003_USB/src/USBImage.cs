@@ -121,9 +121,9 @@ namespace USB
             this.Size = file.ReadUInt32();
             this.ImageType = Encoding.Default.GetString(file.ReadBytes(4));
             this.Version = file.ReadUInt16();
-            uint pad2 = file.ReadUInt16(); // extra 16bit padding
-            uint pad3 = file.ReadUInt32();  // extra 32bit padding
-            uint pad4 = file.ReadUInt32();  // extra 32bit padding
+            file.ReadUInt16(); // extra 16bit padding
+            file.ReadUInt32();  // extra 32bit padding
+            file.ReadUInt32();  // extra 32bit padding
             this.CRC = file.ReadUInt32();
             this.Payload = file.ReadBytes(4); // Load Payload bytes with String
 
@@ -132,10 +132,10 @@ namespace USB
                 this.LoadMap.StartAddress = Endian.Swap32(file.ReadUInt32());
                 this.LoadMap.SignatureAddress = Endian.Swap32(file.ReadUInt32());
                 this.LoadMap.MemoryEnd = Endian.Swap32(file.ReadUInt32());
-                uint pad6 = file.ReadUInt32();  // extra 32bit padding
-                uint pad7 = file.ReadUInt32();  // extra 32bit padding
-                uint pad8 = file.ReadUInt32();  // extra 32bit padding
-                uint pad9 = file.ReadUInt32();  // extra 32bit padding
+                file.ReadUInt32();  // extra 32bit padding
+                file.ReadUInt32();  // extra 32bit padding
+                file.ReadUInt32();  // extra 32bit padding
+                file.ReadUInt32();  // extra 32bit padding
                 this.Payload = file.ReadBytes((int)this.Size); // Read the rest of the Payload bytes
             }
             else   // We do not have a load map, load the rest of the data and initialize the map
@@ -179,23 +179,23 @@ namespace USB
             switch (this.Type)
             {
                 case IMAGE_TYPE.IMAGETYPE_PROC_BOOT:      // Processor loader
-                    this.LoadMap.StartAddress = 0;
-                    this.LoadMap.SignatureAddress = 49144;  // 0xBFF8
+                    this.LoadMap.StartAddress = (uint)MicroAddress.BOOTLOADER;
+                    this.LoadMap.SignatureAddress = (uint)MicroAddress.BOOTLOADER_SIG;  // 0xBFF8
                     break;
 
                 case IMAGE_TYPE.IMAGETYPE_PROC_APP:       // Processor APP
-                    this.LoadMap.StartAddress = 49152;      // 0xC000
-                    this.LoadMap.SignatureAddress = 131064; // 0x1FFF8
+                    this.LoadMap.StartAddress = (uint)MicroAddress.APP;      // 0xC000
+                    this.LoadMap.SignatureAddress = (uint)MicroAddress.APP_SIG; // 0x1FFF8
                     break;
 
                 case IMAGE_TYPE.IMAGETYPE_PROC_APP1:      // Processor APP 1 / 3
-                    this.LoadMap.StartAddress = 49152;      // 0xC000
-                    this.LoadMap.SignatureAddress = 90104;  // 0x15FF8
+                    this.LoadMap.StartAddress = (uint)MicroAddress.APP;      // 0xC000
+                    this.LoadMap.SignatureAddress = (uint)MicroAddress.APP_SIG_OFFSET;  // 0x15FF8
                     break;
 
                 case IMAGE_TYPE.IMAGETYPE_PROC_APP2:      // Processor APP 2
                     this.LoadMap.StartAddress = 90112;      // 0x16000
-                    this.LoadMap.SignatureAddress = 131064; // 0x1FFF8
+                    this.LoadMap.SignatureAddress = (uint)MicroAddress.APP_SIG; // 0x1FFF8
                     break;
 
                 case IMAGE_TYPE.IMAGETYPE_FPGA_BOOT:      // FPGA loader
