@@ -126,7 +126,7 @@ namespace R22R44_EMU
             MakeDataGridViewDoubleBuffered(tblExceed);
             MakeDataGridViewDoubleBuffered(tblSensorData);
 
-            SetTemperatureScale();
+            SetTermperatureScale();
         }
 
         private void Form1_Shown(object sender, EventArgs e)
@@ -895,7 +895,7 @@ namespace R22R44_EMU
             return Data2TimeStamp(record);
         }
 
-        private byte[] StructureToByteArray(LogRecord entry)
+        private byte[] StructureToByteArray(MyEntry entry)
         {
             byte[] data = new byte[RECORD_SIZE];
             IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(RECORD_SIZE);

@@ -709,7 +709,7 @@ namespace R22R44_EMU
             var record = new byte[RECORD_SIZE];
             Buffer.BlockCopy(emuData.RawLogData, rec * RECORD_SIZE, record, 0, RECORD_SIZE);
 
-            var re = new EMULogEntry(record, emuData.lSWVersion);
+            var re = new ELREVANLogEntry(record, emuData.lSWVersion);
 
             uint seconds = record[5];
             seconds <<= 8;

@@ -290,7 +290,7 @@ namespace R22R44_EMU
                     }
                     else
                     {
-                        LogRecord record = new LogRecord();
+                        MyEntry record = new MyEntry();
                         DateTime.TryParseExact(sSplit[0].Trim(), sDTmFormat, new System.Globalization.CultureInfo("en-US"), System.Globalization.DateTimeStyles.None, out dt);
                         if (dt == DateTime.MinValue)
                         {

@@ -391,7 +391,7 @@ namespace R22R44_EMU
             int index = emuData.RawRecordCount + 1;
             Array.Resize(ref emuData.RawLogData, (index) * RECORD_SIZE);
             float flValue;
-            LogRecord entry = new LogRecord();
+            MyEntry entry = new MyEntry();
 
             TimeSpan deltaTime = Temu.Subtract(EPOCH);
             entry.Seconds = (UInt32)(deltaTime.TotalSeconds);

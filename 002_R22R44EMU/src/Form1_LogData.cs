@@ -281,7 +281,7 @@ namespace R22R44_EMU
             (emuData.RawLogData,emuData.RawRecordCount) = GetLogRange(dtStart, dtStop, 0, bRange, true);
         }
 
-        private (byte[] bRawData, int rcnt) GetLogRange(DateTime start, DateTime stop, uint increment, bool isRange, bool bProgress)
+        private (byte[] bRawData, int rcnt) GetLogRange(DateTime start, DateTime stop, uint increment, bool isRange, bool bPrograss)
         {
             byte[] ret;
             int rcnt = 0;
@@ -364,7 +364,7 @@ namespace R22R44_EMU
                         rcnt++; i2 += RECORD_SIZE;
                     }
 
-                    if ((bProgress) && (nTotalRecords > 0) && ((bFF_MultiRead == true) || ((rcnt & 0x1F) == 0))) //every 32 reads update the status
+                    if ((bPrograss) && (nTotalRecords > 0) && ((bFF_MultiRead == true) || ((rcnt & 0x1F) == 0))) //every 32 reads update the status
                     {
                         if (progressBar1 != null)
                         {
@@ -399,7 +399,7 @@ namespace R22R44_EMU
                 bSavedToFile = true;
             }
 
-            if (bProgress)
+            if (bPrograss)
             {
                 progressBar1.Value = 0;
                 lblStatus.Text = "Read " + rcnt.ToString("#,###") + " records from EMU";

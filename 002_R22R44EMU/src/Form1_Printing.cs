@@ -433,7 +433,7 @@ namespace R22R44_EMU
 		private void updateTemperatures()
 		{
 			Label labelToCheck = null;
-			SetTemperatureScale();
+			SetTermperatureScale();
 			// update the text
 			string activeTab = this.tabControl1.TabPages[this.tabControl1.SelectedIndex].Name;
 			if ((activeTab == "tabExceedanceHistory"))
@@ -553,7 +553,7 @@ namespace R22R44_EMU
 			}
 		}
 
-		private void SetTemperatureScale()
+		private void SetTermperatureScale()
 		{
 			SetFlightGraphScales();
 			SetExceedGraphScales();

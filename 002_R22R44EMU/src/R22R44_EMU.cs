@@ -92,7 +92,7 @@ namespace R22R44_EMU
         };
 
         [StructLayout(LayoutKind.Explicit)]
-        public struct LogRecord
+        public struct MyEntry
         {
             [FieldOffset(0)]
             public UInt16 Milliseconds;
@@ -218,7 +218,7 @@ namespace R22R44_EMU
     // The U/V-index from register API are the same as above but 2 bytes
     // less as above because register API still uses old unsigned
     // temperature scale.
-    public class EMULogEntry : BlueGigaDotNet.LogEntry
+    public class ELREVANLogEntry : BlueGigaDotNet.LogEntry
     {
         private const long _1_3_0_0  = 0x01030000L;
         private const long _1_3_0_13 = 0x0103000dL;
@@ -237,7 +237,7 @@ namespace R22R44_EMU
 
         public UInt16 ValidFlags { get; set; }
 
-        public EMULogEntry(byte[] data, long EMUlVersion)
+        public ELREVANLogEntry(byte[] data, long EMUlVersion)
             : base(data)
         {
             // In SW version 1.3.0.8 temperatures were changed from Kelvin
@@ -693,7 +693,7 @@ namespace R22R44_EMU
 
     }
 
-    public static class DateTimeExtensions
+    public static class MyExtensions
     {
         public static DateTime RoundUp(this DateTime dt, TimeSpan d)
         {
@@ -719,7 +719,7 @@ namespace R22R44_EMU
 }
 
 [Flags]
-public enum DeviceFilter
+public enum DeviceFiter
 {
     Default = 1,
     Present = 2,

@@ -24,7 +24,7 @@ public class BlueGigaModule : IDisposable {
     public string SerialString = "A18-10000";
     public string SoftwareVersion = "1.0.0";
 
-    public ushort Appearance;
+    public ushort Apperance;
 
     public byte[] RegisterData = new byte[40];
     public delegate void DataUpdated(object sender, DataChangedArgs e);

@@ -14,7 +14,7 @@ public static class ByteExtension {
 }
 
 
-public static class StringExtension {
+public static class StringExension {
     public static byte[] ToBytes(this string text) {
         return System.Text.Encoding.ASCII.GetBytes(text);
     }
