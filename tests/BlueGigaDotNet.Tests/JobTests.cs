@@ -3,10 +3,10 @@ using Xunit;
 
 namespace BlueGigaDotNet.Tests;
 
-/// <summary>One test per job B1-B5, the program driving the module stand-in over a serial pair.</summary>
+/// <summary>One test per job, the program driving the module stand-in over a serial pair.</summary>
 public class JobTests {
     [Fact]
-    public void B1_AttachReadsAddressWritesStringsAndAdvertises() {
+    public void AttachReadsAddressWritesStringsAndAdvertises() {
         using var rig = new Rig();
         rig.Module.Advertise();
 
@@ -23,7 +23,7 @@ public class JobTests {
     }
 
     [Fact]
-    public void B2_KeysDisconnectResetAdvertiseQuit() {
+    public void KeysDisconnectResetAdvertiseQuit() {
         using var rig = new Rig(connected: true);
         var (module, phone) = (rig.Module, rig.Phone);
 
@@ -45,7 +45,7 @@ public class JobTests {
     }
 
     [Fact]
-    public void B3_PhoneReadsModelAndLimitsThroughRegisterControlAndData() {
+    public void PhoneReadsModelAndLimitsThroughRegisterControlAndData() {
         using var rig = new Rig(connected: true);
 
         Assert.Equal("MD46 EMU", Rig.Ascii(rig.Read(8)));
@@ -56,7 +56,7 @@ public class JobTests {
     }
 
     [Fact]
-    public void B4_LogStartTimeWriteThenDumpNotifiesRecordsFromThatTime() {
+    public void LogStartTimeWriteThenDumpNotifiesRecordsFromThatTime() {
         using var rig = new Rig(connected: true);
         uint start = rig.Module.Server.LogServer.LogReadStartTime.Seconds + 100; // the first flight has 150+ records, 1 s apart
         static byte[] Time(uint s) => BitConverter.GetBytes(s).Concat(new byte[2]).ToArray();
@@ -80,7 +80,7 @@ public class JobTests {
     }
 
     [Fact]
-    public void B5_SerialPassThroughBothWays() {
+    public void SerialPassThroughBothWays() {
         using var rig = new Rig(connected: true);
         var (programEnd, terminalEnd) = rig.Pair("spp");
         using var spp = new SerialPort(programEnd);

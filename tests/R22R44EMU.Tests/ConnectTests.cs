@@ -7,7 +7,7 @@ using Xunit;
 
 namespace R22R44EMU.Tests
 {
-    // A1-A3: start, connect, status and summary; the feature flags they rest on
+    // Start, connect, status and summary; the feature flags they rest on
     public class ConnectTests
     {
         [Fact]

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace R22R44EMU.Tests
 {
-    // A17: the factory tab (gated: the tests set the Factory stand-in and tech support themselves)
+    // The factory tab (gated: the tests set the Factory stand-in and tech support themselves)
     public class FactoryTests
     {
         static float Limit(USBDevice emu, ushort reg) => BitConverter.ToSingle(emu.ReadProcessor(reg, 4), 0);
@@ -271,7 +271,7 @@ namespace R22R44EMU.Tests
         }
     }
 
-    // A18: the factory 2 tab: sensor values read once or recorded at a sample rate
+    // The factory 2 tab: sensor values read once or recorded at a sample rate
     public class Factory2Tests
     {
         [Fact]

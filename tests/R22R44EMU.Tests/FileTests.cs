@@ -7,7 +7,7 @@ using Xunit;
 
 namespace R22R44EMU.Tests
 {
-    // A9-A11, A14: save, load, merge and CRC correction of data files
+    // Save, load, merge and CRC correction of data files
     public class FileTests
     {
         static string TempFile(string ext)

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace R22R44EMU.Tests
 {
-    // A4-A8: reading the EMU's log, flights, exceedances and the raw table
+    // Reading the EMU's log, flights, exceedances and the raw table
     public class ReadTests
     {
         static DateTime Stamp(Form1 form, int rec)
@@ -154,9 +154,9 @@ namespace R22R44EMU.Tests
         {
             byte[] record = Rig.Record(Rig.T0, 70f, 500f, 200f, 100f, 400f);
             record[36] = 0x40; record[37] = 0x01; record[38] = 1; record[39] = 5;
-            EMULogEntry v13 = new EMULogEntry(record, 0x0103000d);
-            EMULogEntry v16 = new EMULogEntry(record, 0x01030010);
-            EMULogEntry v21 = new EMULogEntry(record, 0x01030015);
+            ELREVANLogEntry v13 = new ELREVANLogEntry(record, 0x0103000d);
+            ELREVANLogEntry v16 = new ELREVANLogEntry(record, 0x01030010);
+            ELREVANLogEntry v21 = new ELREVANLogEntry(record, 0x01030015);
             Assert.Equal(new object[] { (short)0x140, (short)0, (byte)1, (ushort)0 }, new object[] { v13.Voltage, v13.GovEnable, v13.GovSwitch, v13.ValidFlags });
             Assert.Equal(new object[] { (short)0x140, (short)1, (byte)5, (ushort)0 }, new object[] { v16.Voltage, v16.GovEnable, v16.GovSwitch, v16.ValidFlags });
             Assert.Equal(new object[] { (short)0x140, (short)0, (byte)5, (ushort)0xFFFC }, new object[] { v21.Voltage, v21.GovEnable, v21.GovSwitch, v21.ValidFlags });

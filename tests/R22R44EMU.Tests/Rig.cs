@@ -40,7 +40,7 @@ namespace R22R44EMU.Tests
             Environment.SetEnvironmentVariable("EMU_STANDIN_LOG", path);
         }
 
-        // A 48-byte log record (LogRecord layout) with its CRC-8 in byte 47
+        // A 48-byte log record (MyEntry layout) with its CRC-8 in byte 47
         public static byte[] Record(DateTime t, float rotorHz, float engineHz, float cht, float ot, float egt, ushort validFlags = 0xFFFC)
         {
             byte[] r = new byte[48];

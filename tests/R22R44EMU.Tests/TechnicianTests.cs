@@ -9,7 +9,7 @@ using Xunit;
 
 namespace R22R44EMU.Tests
 {
-    // A16: the technician tab: EMU clock, set date and time, mechanic reset, set EMU ID, RTC internal calibration
+    // The technician tab: EMU clock, set date and time, mechanic reset, set EMU ID, RTC internal calibration
     public class TechnicianTests
     {
         static DateTime EmuClock(Form1 form) => (DateTime)form.Call("GetPreciseTime");

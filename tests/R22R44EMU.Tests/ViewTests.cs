@@ -13,7 +13,7 @@ using Xunit;
 
 namespace R22R44EMU.Tests
 {
-    // A12, A13, A15, A19: printing, units and views, help, quitting
+    // Printing, units and views, help, quitting
     public class ViewTests
     {
         static int PrintedPages(Form1 form)

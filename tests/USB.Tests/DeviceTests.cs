@@ -15,7 +15,7 @@ using Xunit;
 
 namespace USB.Tests
 {
-    // C1 and C2 through USBDevice and USBManager against the EMU stand-in
+    // The devices and their manager through USBDevice and USBManager against the EMU stand-in
     public class DeviceTests
     {
         const ushort Identifier = 0x1010, LimitRotor = 0x3000;

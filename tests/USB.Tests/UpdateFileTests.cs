@@ -7,7 +7,7 @@ using Xunit;
 
 namespace USB.Tests
 {
-    // C3: update files and images
+    // Update files and images
     public class UpdateFileTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "usbtests-" + Guid.NewGuid().ToString("N"));

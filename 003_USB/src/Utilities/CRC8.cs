@@ -1,7 +1,7 @@
 namespace Utilities
 {
     // CRC-8 of the USB register frames: polynomial 0xD5, start value 0xFE, MSB first
-    // (the same CRC as Crc8 in 002_R22R44EMU/src/R22R44EMU/R22R44_EMU.cs).
+    // (the same CRC as Crc8 in 002_R22R44EMU/src/R22R44_EMU.cs).
     public static class CRC8
     {
         private const byte CRC8_POLYNOMIAL = 0xD5;
